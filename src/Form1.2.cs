@@ -219,7 +219,7 @@ namespace BCReport
 
             xupdate = sunit_cookie + ","
                 + unit_flags.ToString() + ","
-                + sunit_testdate_us + ","
+                + sunit_testdate_dt + ","
                 + sunit_testtime + ","
                 + unit_testvolt.ToString() + ","
                 + unit_testamps_100mA.ToString() + ","

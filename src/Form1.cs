@@ -4,12 +4,236 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.IO.Compression;
+using System.IO;
+using System.IO.Ports;
+using System.Drawing;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
 
 
 namespace BCReport
 {
     public partial class Form1 : Form
     {
+        #region fields
+
+        // Model names and .tdf file types. The sCyviLia names read the same values as the
+        // sCDorvorix ones.
+        const string sCDorvorixBC6000ModelName = "BC-6000";
+        const string sCDorvorixBC7000ModelName = "BC-7000";
+        const string sCDorvorixBC8000ModelName = "BC-8000";
+        const string sCDorvorixBC6000FileTypeA = "BC6000A";
+        const string sCDorvorixBC6000FileTypeB = "BC6000B";
+        const string sCDorvorixBC7000FileTypeB = "BC7000B";
+        const string sCDorvorixBC8000FileTypeB = "BC8000B";
+        const string sCyviLiaBC6000ModelName = sCDorvorixBC6000ModelName;
+        const string sCyviLiaBC7000ModelName = sCDorvorixBC7000ModelName;
+        const string sCyviLiaBC8000ModelName = sCDorvorixBC8000ModelName;
+        const string sCyviLiaBC6000FileTypeA = sCDorvorixBC6000FileTypeA;
+        const string sCyviLiaBC6000FileTypeB = sCDorvorixBC6000FileTypeB;
+        const string sCyviLiaBC7000FileTypeB = sCDorvorixBC7000FileTypeB;
+        const string sCyviLiaBC8000FileTypeB = sCDorvorixBC8000FileTypeB;
+        const string discoveryReplyStrBC6000 = "BC-6000";
+        const string discoveryReplyStrBC7000 = "BC-7000";
+        const string discoveryReplyStrBC8000 = "BC-8000";
+
+        // .tdf tags
+        const string tag_20200405 = "==========20200405";
+        const string tag_f001 = "f001";
+        const string tag_batteryModel = "batteryModel";
+        const string tag_testPerson = "testPerson";
+        const string sfileMayHaveBeenTampered = "The checksum of this file does not match its contents. The file may have been tampered with.";
+
+        const int DDRREC_FLAGS_TIMELIMITEXCEEDED = 0x0F;
+        const int DDR_MAX_RECORDS_SAFETY = 1690;
+        const int STRDATALIMIT = 64;
+
+        int OPERMODE_CONFIGURE = 0;
+        int OPERMODE_CAPACITY = 1;
+        int OPERMODE_DISCHARGE = 2;
+        int OPERMODE_CHARGE = 3;
+        int OPERMODE_POWERSUPPLY = 4;
+        int OPERMODE_DDR = 0;
+
+        string rootFolderName = string.Empty;
+        string _6000_dataFileFolder = string.Empty;
+        string _7000_dataFileFolder = string.Empty;
+        string _8000_dataFileFolder = string.Empty;
+        string _8000_DDRdataFileFolder = string.Empty;
+        string dataFileFolder = string.Empty;
+        string loadedFileName = string.Empty;
+
+        // Requests from the UI thread to the worker, and the results it reports
+        volatile bool startDiscoverLIN2412U;
+        volatile bool startGetRecords;
+        volatile bool startMarkRecordPrinted;
+        volatile bool startSetDateTime;
+        volatile bool startGetDateTime;
+        volatile bool startSetSerialNumber;
+        volatile bool startSetSeikoCal;
+        volatile bool startGetSeikoCal;
+        volatile bool startGetNumberDataLogRecs;
+        volatile bool startGetExtendedDischargerParams;
+        volatile bool startGetDDRdata;
+        volatile bool cancel_flag;
+        int startDiscoverResult;
+        int startGetRecordsResult;
+        int markRecordPrintedResult;
+        int startSetDateTimeResult;
+        int startGetDateTimeResult;
+        int startSetSerialNumberResult;
+        int startSetSeikoCalResult;
+        int startGetSeikoCalResult;
+        int startGetNumberDataLogRecsResult;
+        int startGetExtendedDischargerParamsResult;
+        int startGetDDRdataResult;
+        int stateMachine000;
+        bool connectedToUnit;
+
+        // Serial receive
+        string serialRxstring = string.Empty;
+        bool serialBellTrig;
+        int prevSerialRxStringLength;
+        string selectedComport = string.Empty;
+        string lastComPortUsed = string.Empty;
+
+        // The unit
+        string modelNumber = string.Empty;
+        string sunit_cookie = string.Empty;
+        string sunit_modelAndVersion = string.Empty;
+        string sunit_ModelOnly = string.Empty;
+        string sunit_VerPart1 = string.Empty;
+        string sunit_VerPart2 = string.Empty;
+        string sunit_UnitMode = string.Empty;
+        string sunit_UnitOptions = string.Empty;
+        string _20230912OptionsStr = string.Empty;
+        string firmwareVersion_string = string.Empty;
+        bool noSeikoRTC;
+        bool unit_isBusyTesting;
+        byte extraOptions1;
+        string sgetDateTime = string.Empty;
+        string unitCurDate = string.Empty;
+        string unitCurTime = string.Empty;
+        string sSetSerialNumber = string.Empty;
+        string sseikoCal = string.Empty;
+        string sgseikoCal = string.Empty;
+
+        // The test record
+        string str_unit_SN = string.Empty;
+        string str_rectype = string.Empty;
+        string str_unit_testmonth = string.Empty;
+        string str_sunit_testdate_us = string.Empty;
+        string str_sunit_testdate_dt = string.Empty;
+        string str_unit_testyear = string.Empty;
+        string str_unit_testhour = string.Empty;
+        string str_unit_testmin = string.Empty;
+        string sunit_testdate_us = string.Empty;
+        string sunit_testdate_dt = string.Empty;
+        string sunit_testtime = string.Empty;
+        string sunit_data_record = string.Empty;
+        string sunit_datafilename = string.Empty;
+        string sunit_voltDataRecCount = string.Empty;
+        string sgetNumberDataLogRecs = string.Empty;
+        string sgextendedDischargeParams = string.Empty;
+        int unit_flags;
+        int unit_month;
+        int unit_date;
+        int unit_year;
+        int unit_hour;
+        int unit_minute;
+        int unit_testvolt;
+        int unit_testamps_100mA;
+        int unit_C1percent;
+        int unit_checkcode;
+        int unit_tenthsMins;
+        int unit_datalog_tick = 15;
+        double unit_EPV;
+        double picADvoltsPerCount = 0.01;
+        double ampsResolution = .1;
+        int C1_percentPassValue = 850;
+        bool unit_C1_80percent;
+        bool unit_C1_85percent = true;
+        bool unit_C1_100percent;
+        string sbatterySN = string.Empty;
+        string sbatteryModel = string.Empty;
+        string stestPerson = string.Empty;
+        string[] data_records = new string[1];
+        string[] strdataArray = new string[STRDATALIMIT];
+        int strdataIndx1;
+        int[] voltageDataPoints_RAW = new int[360];
+        int voltageRecordsRetrieved;
+        string sgiantDataRecord = string.Empty;
+
+        // Settings read back from a .tdf file
+        string usb_e001_string = string.Empty;
+        string usb_bcr001_string = string.Empty;
+        string usbDataVersionGeneration = string.Empty;
+        string str_e001 = string.Empty;
+        string str_xorigMaxedMultiplier = string.Empty;
+        string str_EEintrnl_DATALOG_OPERMODE = string.Empty;
+        string str_EEintrnl_DATALOGMULTIPLIER = string.Empty;
+        string str_EEintrnl_DATALOG_DISCHRG_MODETIME = string.Empty;
+        string str_EEintrnl_DATALOG_minhrs = string.Empty;
+        string extendedDischargeVerString = string.Empty;
+        int priorVer200_dataloggerMultiplier;
+        int dataloggerMultiplier = 1;
+        int operatorMode;
+        int dischrg_modeTime;
+        int dischrgHrMode;
+        int dischrg_MinHrs;
+        bool userEntereddatalog_dischrg_mode_hrs;
+        double userEntered_datalog_dischrg_time;
+        bool bcr001_noSeikoRTC;
+        bool fileMayHaveBeenTampered;
+
+        // DDR log
+        string sgextDDRParams = string.Empty;
+        string ddr_raw_data = string.Empty;
+        string ddr_raw_time = string.Empty;
+        string ddr_start_time = string.Empty;
+        string ddr_end_time = string.Empty;
+        string ddrcsvFileName = string.Empty;
+        int ddrVerCode;
+        int ddrLogRecIndex;
+        int ddrRecSize;
+        int ddrBaseEEPROMeeAddr;
+        int ddrDataTotalEEPROMbytes;
+        int ddrDataBytesPerBlock;
+        int ddrAsciiTotalCharsIncludingPreAndPost;
+        int[] ddrFlagByte = new int[DDR_MAX_RECORDS_SAFETY];
+        int[] ddrTimeStamp = new int[DDR_MAX_RECORDS_SAFETY];
+        double[] ddrVolts = new double[DDR_MAX_RECORDS_SAFETY];
+        double[] ddrAmps = new double[DDR_MAX_RECORDS_SAFETY];
+
+        string debugStr1 = string.Empty;
+        string gDebugStr1 = string.Empty;
+        int gDebugInt1;
+
+        #endregion fields
+
+        public Form1()
+        {
+            InitializeComponent();
+
+            rootFolderName = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\BCReport";
+            _6000_dataFileFolder = rootFolderName + "\\BC6000data\\";
+            _7000_dataFileFolder = rootFolderName + "\\BC7000data\\";
+            _8000_dataFileFolder = rootFolderName + "\\BC8000data\\";
+            _8000_DDRdataFileFolder = rootFolderName + "\\BC8000DDRdata";
+        }
+
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            Directory.CreateDirectory(_6000_dataFileFolder);
+            Directory.CreateDirectory(_7000_dataFileFolder);
+            Directory.CreateDirectory(_8000_dataFileFolder);
+            Directory.CreateDirectory(_8000_DDRdataFileFolder);
+
+            listBox1.Items.AddRange(SerialPort.GetPortNames());
+            backgroundWorker_DiscoverLIN2412U.RunWorkerAsync();
+        }
+
         #region parse hexascii ddr report from NightHawk
 
         // returns -2 when no records are expected, -1 when a record is neither
@@ -496,5 +720,340 @@ namespace BCReport
         }
 
         #endregion CalcCRCCfromLegacyData
+
+        #region buttons
+
+        private async void button1_Click(object sender, EventArgs e)
+        {
+            button1.Enabled = false;
+            startDiscoverResult = 0;
+            startDiscoverLIN2412U = true;
+            await WaitForWorkerResult(() => startDiscoverResult);
+
+            // State 2000 opens the port outside any try, so the buttons that talk to the
+            // analyzer wait until a unit has been found.
+            btnLoadDataFrom.Enabled = connectedToUnit;
+            btnSyncClock.Enabled = connectedToUnit;
+            btnReadClock.Enabled = connectedToUnit;
+            btnSetSerialNumber.Enabled = connectedToUnit;
+            btnSetSeikoCal.Enabled = connectedToUnit;
+            btnGetSeikoCal.Enabled = connectedToUnit;
+        }
+
+        private async void btnLoadDataFrom_Click(object sender, EventArgs e)
+        {
+            sbatterySN = textBoxBatterySN.Text;
+            sbatteryModel = textBoxBatteryModel.Text;
+
+            if (cbDDRreport.Checked)
+            {
+                startGetDDRdata = true;
+                return;
+            }
+
+            // The worker's own priority order would take the data log before the extended
+            // parameters, and the .tdf would carry empty e001 settings: each step starts after
+            // the previous one succeeded.
+            btnLoadDataFrom.Enabled = false;
+            startGetRecordsResult = 0;
+            startGetRecords = true;
+            if (await WaitForWorkerResult(() => startGetRecordsResult) == 1)
+            {
+                startGetExtendedDischargerParamsResult = 0;
+                startGetExtendedDischargerParams = true;
+                if (await WaitForWorkerResult(() => startGetExtendedDischargerParamsResult) == 1)
+                {
+                    startGetNumberDataLogRecsResult = 0;
+                    startGetNumberDataLogRecs = true;
+                    await WaitForWorkerResult(() => startGetNumberDataLogRecsResult);
+                }
+            }
+            btnLoadDataFrom.Enabled = true;
+        }
+
+        // Setting the clock flows on into reading it (state 5090).
+        private async void btnSyncClock_Click(object sender, EventArgs e)
+        {
+            startGetDateTimeResult = 0;
+            startSetDateTime = true;
+            await ShowUnitClock();
+        }
+
+        private async void btnReadClock_Click(object sender, EventArgs e)
+        {
+            startGetDateTimeResult = 0;
+            startGetDateTime = true;
+            await ShowUnitClock();
+        }
+
+        private async Task ShowUnitClock()
+        {
+            if (await WaitForWorkerResult(() => startGetDateTimeResult) == 1)
+            {
+                labelUnitClock.Text = unitCurDate + " " + unitCurTime;
+            }
+        }
+
+        private void btnSetSerialNumber_Click(object sender, EventArgs e)
+        {
+            sSetSerialNumber = textBoxSetSerialNumber.Text;
+            startSetSerialNumber = true;
+        }
+
+        private void btnSetSeikoCal_Click(object sender, EventArgs e)
+        {
+            sseikoCal = textBoxSeikoCal.Text;
+            startSetSeikoCal = true;
+        }
+
+        private void btnGetSeikoCal_Click(object sender, EventArgs e)
+        {
+            startGetSeikoCal = true;
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            cancel_flag = true;
+        }
+
+        // Waits, with the window still responsive, until the worker reports the result of the
+        // operation just requested: 1 on success, negative on failure.
+        private async Task<int> WaitForWorkerResult(Func<int> xresult)
+        {
+            while (xresult() == 0)
+            {
+                await Task.Delay(100);
+            }
+            return xresult();
+        }
+
+        #endregion buttons
+
+        #region screen updates from the worker
+
+        void UpdateUI(Action xupdate)
+        {
+            if (InvokeRequired)
+                Invoke(xupdate);
+            else
+                xupdate();
+        }
+
+        void Updatelabel1(string xs1)
+        {
+            UpdateUI(() => label1.Text = xs1);
+        }
+
+        void Updatelabel6(string xs1)
+        {
+            UpdateUI(() => label6.Text = xs1);
+        }
+
+        void Updatelabel16(string xs1)
+        {
+            UpdateUI(() => label16.Text = xs1);
+        }
+
+        void UpdateProgress1(int xpercent)
+        {
+            UpdateUI(() => progressBar1.Value = xpercent);
+        }
+
+        void Updatebutton1DiscoverEnable()
+        {
+            UpdateUI(() => button1.Enabled = true);
+        }
+
+        void UpdateDebugScreen(string xs1)
+        {
+            UpdateUI(() => label25.Text = xs1);
+        }
+
+        void DebugMSG(string xs1)
+        {
+            Debug.WriteLine(xs1);
+        }
+
+        // "clearListBox" clears the list, anything else is added to it.
+        void UpdateListBox(ListBox xlistBox, string xs1)
+        {
+            UpdateUI(() =>
+            {
+                if (xs1 == "clearListBox")
+                    xlistBox.Items.Clear();
+                else
+                    xlistBox.Items.Add(xs1);
+            });
+        }
+
+        void UpdatelistBoxRecords(string xs1)
+        {
+            UpdateListBox(listBoxRecords, xs1);
+        }
+
+        void UpdatelistBox2(string xs1)
+        {
+            UpdateListBox(listBox2, xs1);
+        }
+
+        // The model pictures are missing: a found model shows a blank placeholder.
+        void UpdateModelImage(string xcookie)
+        {
+            UpdateUI(() => pictureBoxModel.Image = new Bitmap(pictureBoxModel.Width, pictureBoxModel.Height));
+        }
+
+        // The cookie in front of the test fields holds commas itself, so the fields are the last
+        // five: date, time, test volts, test amps and C1 percent in tenths.
+        void UpdateTestDataFields(string xupdate)
+        {
+            string[] fields = xupdate.Split(',');
+            int n = fields.Length;
+
+            UpdateUI(() =>
+            {
+                labelTestDate.Text = "Date: " + fields[n - 5];
+                labelTestTime.Text = "Time: " + fields[n - 4];
+                labelTestVolts.Text = "Test Volts: " + fields[n - 3];
+                labelTestAmps.Text = "Test Amps: " + Convert_unit_testamps_100mA_toString();
+                labelTestC1.Text = "C1 Percent: " + (int.Parse(fields[n - 1]) / 10.0).ToString("0.0");
+            });
+        }
+
+        void UpdateDDRresults(string xcommand)
+        {
+            UpdateUI(() =>
+            {
+                switch (xcommand)
+                {
+                    case "cbDDRreport.Visible":
+                        cbDDRreport.Visible = true;
+                        break;
+                    case "get DDR":
+                        textBox1.Clear();
+                        break;
+                    case "parse DDR":
+                        int result = Parse_DDR_hexascii();
+                        if (result == 0 || result == 1)
+                        {
+                            textBox1.AppendText("Start " + ddr_start_time + "\r\nEnd " + ddr_end_time + "\r\n");
+                            Create_DDR_CSV_file();
+                        }
+                        if (result == -1)
+                            label1.Text = "The DDR report is invalid";
+                        if (result == -2)
+                            label1.Text = "The DDR report is empty";
+                        break;
+                }
+            });
+        }
+
+        #endregion screen updates from the worker
+
+        #region serial port
+
+        // Clears the receiver. With xopen it also opens the port when it is closed; an open
+        // failure throws to the caller.
+        void InitSerialRx(bool xopen)
+        {
+            serialRxstring = string.Empty;
+            serialBellTrig = false;
+            prevSerialRxStringLength = 0;
+
+            if (xopen && !serialPort1.IsOpen)
+                serialPort1.Open();
+            if (serialPort1.IsOpen)
+                serialPort1.DiscardInBuffer();
+        }
+
+        // The analyzer has a 16-byte receive buffer, so commands go out one character at a
+        // time. Writing to a closed port throws.
+        void SerialTxPaced(string xs1)
+        {
+            foreach (char c in xs1)
+            {
+                serialPort1.Write(c.ToString());
+                Thread.Sleep(2);
+            }
+        }
+
+        // Mono never raises DataReceived, so the receive side polls.
+        void ReadSerialRx()
+        {
+            if (serialPort1.IsOpen && serialPort1.BytesToRead > 0)
+                serialRxstring += serialPort1.ReadExisting();
+        }
+
+        // Every reply of the analyzer ends with BEL.
+        void WaitFor_serialBellTrig(int xseconds)
+        {
+            DateTime giveUp = DateTime.Now.AddSeconds(xseconds);
+
+            while (!serialBellTrig && DateTime.Now < giveUp)
+            {
+                ReadSerialRx();
+                serialBellTrig = MyStringExtensionsToTry.Contains(serialRxstring, "\a");
+                if (!serialBellTrig)
+                    Thread.Sleep(5);
+            }
+        }
+
+        // For replies of unknown length: reads every xms until something has arrived and it
+        // stops growing, or until nothing has arrived for 10 seconds.
+        void WaitFor_serialLengthNotChangingTrig(int xms, bool xprogress)
+        {
+            DateTime giveUp = DateTime.Now.AddSeconds(10);
+
+            do
+            {
+                prevSerialRxStringLength = serialRxstring.Length;
+                Thread.Sleep(xms);
+                ReadSerialRx();
+                if (xprogress && ddrAsciiTotalCharsIncludingPreAndPost > 0)
+                    UpdateProgress1(Math.Min(100, 100 * serialRxstring.Length / ddrAsciiTotalCharsIncludingPreAndPost));
+            }
+            while (serialRxstring.Length == 0 ? DateTime.Now < giveUp : serialRxstring.Length != prevSerialRxStringLength);
+        }
+
+        #endregion serial port
+
+        #region unit helpers
+
+        void WriteConfigFile()
+        {
+            StreamWriter configFile = new StreamWriter(rootFolderName + "\\BCReport.cfg");
+            configFile.WriteLine("port," + serialPort1.PortName);
+            configFile.WriteLine("model," + modelNumber);
+            configFile.WriteLine("modelAndVersion," + sunit_modelAndVersion);
+            configFile.WriteLine("firmwareVersion," + firmwareVersion_string);
+            configFile.WriteLine("options," + _20230912OptionsStr);
+            configFile.WriteLine("noSeikoRTC," + noSeikoRTC.ToString());
+            configFile.Close();
+            configFile.Dispose();
+        }
+
+        void GrowUnitSNto8chars(ref string xs1)
+        {
+            xs1 = xs1.PadLeft(8, '0');
+        }
+
+        string Convert_unit_testamps_100mA_toString()
+        {
+            return (unit_testamps_100mA * ampsResolution).ToString("0.0");
+        }
+
+        void Convert_C1_100percentValToBitMapped()
+        {
+            unit_C1_80percent = C1_percentPassValue == 800;
+            unit_C1_85percent = C1_percentPassValue == 850;
+            unit_C1_100percent = C1_percentPassValue == 1000;
+        }
+
+        bool USB_Gen003_or_greater()
+        {
+            int generation;
+            return int.TryParse(usbDataVersionGeneration, out generation) && generation >= 3;
+        }
+
+        #endregion unit helpers
     }
 }

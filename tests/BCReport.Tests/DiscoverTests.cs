@@ -1,0 +1,44 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BCReport.Tests
+{
+    public class DiscoverTests
+    {
+        [Fact]
+        public void DiscoverFindsTheBC7000ReadsItsOptionsAndSetsItsClock()
+        {
+            using (var app = new App("--model BC-7000 --no-rtc"))
+            {
+                Assert.Equal(1, app.Discover());
+
+                Assert.Equal("Found it", app.Control<Label>("label1").Text);
+                Assert.Equal("BC-7000", app.Get<string>("modelNumber"));
+                Assert.True(app.Get<bool>("noSeikoRTC"));
+                Assert.Contains(app.AnalyzerCommands, c => c.StartsWith("tparky"));
+                // the stand-in's clock starts a day behind: it now reads the PC's time
+                DateTime unitClock = DateTime.ParseExact(app.Get<string>("sgetDateTime").Substring(0, 12), "MMddyyHHmmss", CultureInfo.InvariantCulture);
+                Assert.InRange((DateTime.Now - unitClock).TotalSeconds, -5, 60);
+                app.WaitFor(() => app.Ui(() => app.Control<Button>("btnLoadDataFrom").Enabled), "the analyzer buttons");
+                Assert.False(app.Ui(() => app.Control<CheckBox>("cbDDRreport").Visible));
+            }
+        }
+
+        [Fact]
+        public void DiscoverStopsOnABusyUnit()
+        {
+            using (var app = new App("--model BC-8000 --busy"))
+            {
+                Assert.Equal(-2, app.Discover());
+
+                Assert.Equal("Busy testing", app.Control<Label>("label1").Text);
+                Assert.StartsWith("Busy testing.", app.MessageBoxTexts.Single());
+                Assert.False(app.Get<bool>("connectedToUnit"));
+                Assert.False(app.Control<Button>("btnLoadDataFrom").Enabled);
+            }
+        }
+    }
+}
