@@ -181,7 +181,7 @@ namespace BCReport
             // 
             this.btnLoadDataFrom.Location = new System.Drawing.Point(190, 125);
             this.btnLoadDataFrom.Name = "btnLoadDataFrom";
-            this.btnLoadDataFrom.Size = new System.Drawing.Size(140, 30);
+            this.btnLoadDataFrom.Size = new System.Drawing.Size(180, 30);
             this.btnLoadDataFrom.Text = "Load Data from Analyzer";
             this.btnLoadDataFrom.Enabled = false;
             this.btnLoadDataFrom.Click += new System.EventHandler(this.btnLoadDataFrom_Click);
@@ -189,9 +189,9 @@ namespace BCReport
             // cbDDRreport
             // 
             this.cbDDRreport.AutoSize = false;
-            this.cbDDRreport.Location = new System.Drawing.Point(340, 131);
+            this.cbDDRreport.Location = new System.Drawing.Point(380, 131);
             this.cbDDRreport.Name = "cbDDRreport";
-            this.cbDDRreport.Size = new System.Drawing.Size(130, 22);
+            this.cbDDRreport.Size = new System.Drawing.Size(100, 22);
             this.cbDDRreport.Text = "DDR report";
             this.cbDDRreport.Visible = false;
             // 

@@ -28,19 +28,35 @@ namespace BCReport.Tests
             if (analyzerArgs != null)
                 analyzer = StartAnalyzer(analyzerArgs);
 
-            Form1 form = null;
-            var shown = new ManualResetEventSlim();
+            Form = (Form1)uiThread.Invoke((Func<Form1>)(() =>
+            {
+                var form = new Form1();
+                form.Show();
+                return form;
+            }));
+        }
+
+        // One UI thread for every window, as in the program: Mono's WinForms posts the
+        // continuations of async handlers to the first UI thread it saw.
+        static readonly Control uiThread = StartUiThread();
+
+        static Control StartUiThread()
+        {
+            Control host = null;
+            var ready = new ManualResetEventSlim();
             var ui = new Thread(() =>
             {
-                form = new Form1();
-                form.Shown += (s, e) => shown.Set();
-                Application.Run(form);
+                host = new Control();
+                host.CreateControl();
+                IntPtr handle = host.Handle;
+                ready.Set();
+                Application.Run();
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
-            Assert.True(shown.Wait(30000), "the window did not open");
-            Form = form;
+            ready.Wait();
+            return host;
         }
 
         Process StartAnalyzer(string args)
