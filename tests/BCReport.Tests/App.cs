@@ -151,7 +151,8 @@ namespace BCReport.Tests
         // The texts of the message boxes that Discover closed
         public readonly List<string> MessageBoxTexts = new List<string>();
 
-        // Discover as the button does it, closing its message boxes, and wait for its result
+        // Discover as the button does it, closing its message boxes, and wait for its result and,
+        // once found, for the buttons that talk to the analyzer
         public int Discover()
         {
             Click("button1");
@@ -160,7 +161,10 @@ namespace BCReport.Tests
                 MessageBoxTexts.AddRange(CloseMessageBoxes());
                 return Get<int>("startDiscoverResult") != 0;
             }, "Discover");
-            return Get<int>("startDiscoverResult");
+            int result = Get<int>("startDiscoverResult");
+            if (result == 1)
+                WaitFor(() => Ui(() => Control<Button>("btnLoadDataFrom").Enabled), "the analyzer buttons");
+            return result;
         }
 
         // Closes the message boxes open now (the form's worker shows some) and returns their texts

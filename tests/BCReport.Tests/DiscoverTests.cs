@@ -22,7 +22,7 @@ namespace BCReport.Tests
                 // the stand-in's clock starts a day behind: it now reads the PC's time
                 DateTime unitClock = DateTime.ParseExact(app.Get<string>("sgetDateTime").Substring(0, 12), "MMddyyHHmmss", CultureInfo.InvariantCulture);
                 Assert.InRange((DateTime.Now - unitClock).TotalSeconds, -5, 60);
-                app.WaitFor(() => app.Ui(() => app.Control<Button>("btnLoadDataFrom").Enabled), "the analyzer buttons");
+                Assert.True(app.Ui(() => app.Control<Button>("btnSyncClock").Enabled));
                 Assert.False(app.Ui(() => app.Control<CheckBox>("cbDDRreport").Visible));
             }
         }
