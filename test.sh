@@ -8,11 +8,12 @@ mkdir -p build
 gcc -shared -fPIC -o build/ptyshim.so stubs/ptyshim.c -ldl
 runner=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 
-# the program writes its data under My Documents, which Mono puts in HOME
+# the program writes its data under My Documents, which Mono puts in HOME; the tests, theirs
+# in the temporary folder
 home=$(mktemp -d)
 trap 'rm -rf "$home"' EXIT
 set +e
-HOME=$home MONO_IOMAP=all LD_PRELOAD=$PWD/build/ptyshim.so \
+HOME=$home TMPDIR=$home MONO_IOMAP=all LD_PRELOAD=$PWD/build/ptyshim.so \
     xvfb-run -a mono "$runner" tests/BCReport.Tests/bin/Debug/net48/BCReport.Tests.dll "$@" | tee "$home/results.txt"
 status=${PIPESTATUS[0]}
 awk '/Total: [0-9]+, Errors: / { gsub(",", ""); for (i = 1; i < NF; i++) n[$i] = $(i + 1)
