@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using BCReport;
 using Xunit;
 
 // One analyzer stand-in and one window at a time.
@@ -14,7 +13,7 @@ using Xunit;
 
 namespace BCReport.Tests
 {
-    // Runs Form1 as Program does: on its own UI thread, loaded, its worker started. With
+    // Runs Form1 as Program does: on a UI thread, shown and loaded, its worker started. With
     // analyzer arguments it first starts stubs/analyzer.py on a port the form then lists.
     sealed class App : IDisposable
     {
@@ -47,7 +46,6 @@ namespace BCReport.Tests
             var ui = new Thread(() =>
             {
                 host = new Control();
-                host.CreateControl();
                 IntPtr handle = host.Handle;
                 ready.Set();
                 Application.Run();
