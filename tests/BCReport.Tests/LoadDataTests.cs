@@ -32,8 +32,9 @@ namespace BCReport.Tests
                 Assert.Equal("Date: " + testDate, app.Ui(() => app.Control<Label>("labelTestDate").Text));
                 string tdf = app.Get<string>("dataFileFolder") + app.Get<string>("sunit_datafilename");
                 Assert.Matches(@"\\BC8000data\\00123456_20\d{6}_\d{4}\.tdf$", tdf);
-                Assert.Contains("\ae001,4,2,4,003,0018,00F0\r\n\a", File.ReadAllText(tdf));
-                Assert.Contains("\af001,batteryModel,GC2,testPerson,Ann\r\n\a", File.ReadAllText(tdf));
+                string written = File.ReadAllText(tdf);
+                Assert.Contains("\ae001,4,2,4,003,0018,00F0\r\n\a", written);
+                Assert.Contains("\af001,batteryModel,GC2,testPerson,Ann\r\n\a", written);
                 Assert.False(app.Get<bool>("fileMayHaveBeenTampered"));
 
                 string[] csv = File.ReadAllLines(tdf.Replace(".tdf", ".csv"));
