@@ -296,11 +296,11 @@ namespace BCReport
                 misc.ExtractNextArg(ref xs1, ref workingStr, ",");
                 // The mode and time field is hexadecimal.
                 dischrg_modeTime = System.Convert.ToInt32(workingStr, 16);
-                if (dischrgHrMode == 65535)
+                if (dischrg_modeTime == 65535)
                 {
-                    dischrgHrMode = 0;
+                    dischrg_modeTime = 0;
                 }
-                dischrgHrMode = (dischrg_modeTime & 0x8000) >> DDRREC_FLAGS_TIMELIMITEXCEEDED;
+                dischrgHrMode = (dischrg_modeTime & 0x8000) >> 15;
                 misc.ExtractNextArg(ref xs1, ref workingStr, ",");
                 dischrg_MinHrs = System.Convert.ToInt32(workingStr, 16);
                 // 65535, the all-ones word, is treated as unset and becomes 0.
@@ -574,6 +574,7 @@ namespace BCReport
                 tagWorking = tagArgs.Replace("|", "");
                 while (tagWorking.Length > 0)
                 {
+                    string tagBefore = tagWorking;
                     gDebugStr1 = tagWorking;
                     if (MyStringExtensionsToTry.Contains(tagWorking, tag_batteryModel))
                     {
@@ -594,6 +595,12 @@ namespace BCReport
                     if (MyStringExtensionsToTry.Contains(tagWorking, "test001"))
                     {
                         misc.ExtractNextArg(ref tagWorking, ref tagValue, ",");
+                        misc.ExtractNextArg(ref tagWorking, ref tagValue, ",");
+                    }
+                    // A field that holds none of the tags, such as the rest of a value with a
+                    // comma in it, is skipped, so the loop always moves on.
+                    if (tagWorking == tagBefore)
+                    {
                         misc.ExtractNextArg(ref tagWorking, ref tagValue, ",");
                     }
                 }

@@ -157,9 +157,8 @@ namespace BCReport
                         discoverTryCounter = 0;
                         UpdatelistBoxRecords("clearListBox");
                         stateMachine000 = 200;
-                        // Temp was just set to 0, so this computes 0 unless listBox1 has no items.
-                        // In that case it divides by zero and the exception ends the worker.
-                        k1 = 100 * Temp / listBox1.Items.Count;
+                        // Temp was just set to 0, so this computes 0, also when listBox1 has no items.
+                        k1 = 100 * Temp / Math.Max(1, listBox1.Items.Count);
                         UpdateProgress1(k1);
                         UpdateProgressSearchForSerialPort();
                         break;
@@ -192,7 +191,9 @@ namespace BCReport
                         // indexes the current entry. Both are reset for each pass.
                         comportListCount = listBox1.Items.Count;
                         Temp = 0;
-                        stateMachine000 = 216;
+                        // With no ports listed the pass ends at once, and state 200 fails
+                        // discovery after its tries.
+                        stateMachine000 = comportListCount > 0 ? 216 : 200;
                         break;
                     #endregion 209
                     #region 216
@@ -475,7 +476,7 @@ namespace BCReport
                         catch (Exception)
                         {
                             Updatelabel1("No response 3972");
-                            startSetDateTimeResult = -1;
+                            startDiscoverResult = -1;
                             stateMachine000 = 1190;
                         }
                         break;
@@ -500,16 +501,14 @@ namespace BCReport
                             else
                             {
                                 Updatelabel1("Error in response 3992");
-                                // On this failure path the date-time *get* result is set, not the
-                                // set result. startSetDateTimeResult stays at 0.
-                                startGetDateTimeResult = -1;
+                                startDiscoverResult = -1;
                                 stateMachine000 = 1190;
                             }
                         }
                         else
                         {
                             Updatelabel1("No response 3999");
-                            startGetDateTimeResult = -1;
+                            startDiscoverResult = -1;
                             stateMachine000 = 1190;
                         }
                         break;
@@ -530,7 +529,7 @@ namespace BCReport
                         catch (Exception)
                         {
                             Updatelabel1("No response 4027");
-                            startGetDateTimeResult = -1;
+                            startDiscoverResult = -1;
                             stateMachine000 = 1190;
                         }
                         break;
@@ -555,7 +554,7 @@ namespace BCReport
                         else
                         {
                             Updatelabel1("No response 4051");
-                            startGetDateTimeResult = -1;
+                            startDiscoverResult = -1;
                             stateMachine000 = 1190;
                         }
 
@@ -930,15 +929,14 @@ namespace BCReport
                             else
                             {
                                 Updatelabel1("Error in response 2856");
-                                // This failure sets the get result, not the set result.
-                                startGetDateTimeResult = -1;
+                                startSetDateTimeResult = -1;
                                 stateMachine000 = 5090;
                             }
                         }
                         else
                         {
                             Updatelabel1("No response 2863");
-                            startGetDateTimeResult = -1;
+                            startSetDateTimeResult = -1;
                             stateMachine000 = 5090;
                         }
                         break;
@@ -1221,8 +1219,14 @@ namespace BCReport
                             sgetNumberDataLogRecs = serialRxstring;
 
                             // The count must be a plain integer. A reply that does not parse
-                            // throws here and ends the worker.
-                            p = Int32.Parse(sgetNumberDataLogRecs);                 // p is the number of voltage records
+                            // fails the operation before any packets are requested.
+                            if (!Int32.TryParse(sgetNumberDataLogRecs, out p))      // p is the number of voltage records
+                            {
+                                Updatelabel1("Data error 3190");
+                                startGetNumberDataLogRecsResult = -1;
+                                stateMachine000 = 10900;
+                                break;
+                            }
                             // More than 360 voltage records are rejected before any packets are
                             // requested.
                             if (p > 360)
@@ -1380,7 +1384,7 @@ namespace BCReport
                         //Battery Model Number and person gathering data stored our format "field00X,value"
                         sgiantDataRecord = sgiantDataRecord + "f001,batteryModel," + sbatteryModel;
                         // Each line ends in CR LF BEL, the same terminator the analyzer uses.
-                        sgiantDataRecord = sgiantDataRecord + ",testPerson," + textBoxTestPerson.Text + "\r\n\a";
+                        sgiantDataRecord = sgiantDataRecord + ",testPerson," + stestPerson + "\r\n\a";
 
                         // The CRC must be computed after the last line is appended and before the
                         // write. ChecksumOnString replaces the placeholder in the string with the
@@ -1478,9 +1482,7 @@ namespace BCReport
                         catch (Exception)
                         {
                             Updatelabel1("No response 3403");
-                            // A failed "Q?" send records its failure in the extended-parameters
-                            // result, not the DDR result.
-                            startGetExtendedDischargerParamsResult = -1;
+                            startGetDDRdataResult = -1;
                             stateMachine000 = 12990;
                         }
                         break;

@@ -535,7 +535,7 @@ namespace BCReport
                 xs1 = xs1.Remove(xstartCharOffset + 12, 2).Insert(xstartCharOffset + 12, recval);
 
                 recval = xsgetDateTime.Substring(4, 2);
-                xs1 = xs1.Remove(xstartCharOffset + DDRREC_FLAGS_TIMELIMITEXCEEDED, 2).Insert(xstartCharOffset + DDRREC_FLAGS_TIMELIMITEXCEEDED, recval);
+                xs1 = xs1.Remove(xstartCharOffset + 15, 2).Insert(xstartCharOffset + 15, recval);
 
                 recval = xsgetDateTime.Substring(6, 2);
                 xs1 = xs1.Remove(xstartCharOffset + 18, 2).Insert(xstartCharOffset + 18, recval);
@@ -744,6 +744,7 @@ namespace BCReport
         {
             sbatterySN = textBoxBatterySN.Text;
             sbatteryModel = textBoxBatteryModel.Text;
+            stestPerson = textBoxTestPerson.Text;
 
             if (cbDDRreport.Checked)
             {

@@ -56,6 +56,7 @@ class Analyzer:
         self.serial = options.serial
         self.no_rtc = options.no_rtc
         self.busy = options.busy
+        self.refused = options.refuse
         self.calibration = "0"
         # a unit whose clock has drifted a day behind the PC
         self.set_clock(datetime.datetime.now().replace(microsecond=0) - datetime.timedelta(days=1))
@@ -110,6 +111,8 @@ class Analyzer:
     def answer(self, command):
         if command == "":
             return ""
+        if any(command.startswith(refused) for refused in self.refused):
+            return "?"
         if command == "?dorvorix":
             return self.identification()
         if command.startswith("tparky"):
@@ -160,6 +163,8 @@ def main():
     parser.add_argument("--no-rtc", action="store_true", help="a unit without the clock chip")
     parser.add_argument("--busy", action="store_true", help="a unit in the middle of a test")
     parser.add_argument("--ddr", type=int, default=10, help="records in the DDR log")
+    parser.add_argument("--refuse", action="append", default=[], metavar="COMMAND",
+                        help="answer commands that start with COMMAND as unknown (repeatable)")
     options = parser.parse_args()
     unit = Analyzer(options)
 

@@ -44,6 +44,20 @@ namespace BCReport.Tests
         }
 
         [Fact]
+        public void SyncClockRefusedReportsTheSetAsFailed()
+        {
+            using (var app = new App("--model BC-8000 --refuse tparky000000000000"))
+            {
+                Assert.Equal(1, app.Discover());
+                app.Ui(() => app.Control<CheckBox>("checkBox1").Checked = true);
+                app.Click("btnSyncClock");
+                app.WaitFor(() => app.Ui(() => app.Control<Label>("labelUnitClock").Text) != "", "the unit clock");
+
+                Assert.Equal(-1, app.Get<int>("startSetDateTimeResult"));
+            }
+        }
+
+        [Fact]
         public void SetSerialNumberMakesTheNextHeaderCarryIt()
         {
             using (var app = new App("--model BC-7000"))

@@ -40,5 +40,29 @@ namespace BCReport.Tests
                 Assert.False(app.Control<Button>("btnLoadDataFrom").Enabled);
             }
         }
+
+        [Fact]
+        public void DiscoverWithNoPortsListedSaysSoAndTheWorkerGoesOn()
+        {
+            using (var app = new App())
+            {
+                app.Ui(() => app.Control<ListBox>("listBox1").Items.Clear());
+                Assert.Equal(-1, app.Discover());
+
+                // the result is set before the message box opens
+                app.WaitFor(() => App.CloseMessageBoxes().Contains("Can not find Analyzer"), "the message box");
+            }
+        }
+
+        [Fact]
+        public void DiscoverFailsWhenTheUnitRefusesItsClock()
+        {
+            using (var app = new App("--model BC-8000 --refuse tparky"))
+            {
+                Assert.Equal(-1, app.Discover());
+
+                Assert.False(app.Get<bool>("connectedToUnit"));
+            }
+        }
     }
 }

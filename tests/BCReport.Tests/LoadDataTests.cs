@@ -61,6 +61,34 @@ namespace BCReport.Tests
             }
         }
 
+        [Fact]
+        public void LoadDataFinishesWhenTheTestPersonHoldsAComma()
+        {
+            using (var app = new App("--model BC-8000"))
+            {
+                Assert.Equal(1, app.Discover());
+                app.Ui(() => app.Control<TextBox>("textBoxTestPerson").Text = "Smith, John");
+                app.Click("btnLoadDataFrom");
+                app.WaitFor(() => app.Get<int>("startGetNumberDataLogRecsResult") != 0, "the data log");
+
+                Assert.Equal(1, app.Get<int>("startGetNumberDataLogRecsResult"));
+            }
+        }
+
+        [Fact]
+        public void LoadDataStopsAtARecordCountThatIsNotANumber()
+        {
+            using (var app = new App("--model BC-8000 --refuse d"))
+            {
+                Assert.Equal(1, app.Discover());
+                app.Click("btnLoadDataFrom");
+                app.WaitFor(() => app.Get<int>("startGetNumberDataLogRecsResult") != 0, "the data log");
+
+                Assert.Equal(-1, app.Get<int>("startGetNumberDataLogRecsResult"));
+                Assert.DoesNotContain("D", app.AnalyzerCommands);
+            }
+        }
+
         [Theory]
         [InlineData("4,2,4,003,0018,00F0", 5, "\"01:15\"")]        // capacity test: 15 s rows
         [InlineData("10,3,10,003,0018,00F0", 24, "\"1:00:00\"")]   // discharge, multiplier 10: 150 s rows carry into hours
