@@ -33,7 +33,7 @@ namespace BCReport
             unit_EPV = 0;
 
             debugStr1 += xwho.ToString() + " ";
-            label25.Text = "debugStr1 " + debugStr1;
+            UpdateDebugScreen("debugStr1 " + debugStr1);
             gDebugInt1 = xwho;
             gDebugStr1 = xs1;
             misc.ExtractNextArg(ref xs1, ref tstr1);

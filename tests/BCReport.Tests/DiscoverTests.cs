@@ -50,7 +50,11 @@ namespace BCReport.Tests
                 Assert.Equal(-1, app.Discover());
 
                 // the result is set before the message box opens
-                app.WaitFor(() => App.CloseMessageBoxes().Contains("Can not find Analyzer"), "the message box");
+                app.WaitFor(() =>
+                {
+                    app.MessageBoxTexts.AddRange(App.CloseMessageBoxes());
+                    return app.MessageBoxTexts.Contains("Can not find Analyzer");
+                }, "the message box");
             }
         }
 
