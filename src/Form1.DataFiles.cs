@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO.Ports;
-using System.Security.Principal;
 
 namespace BCReport
 {

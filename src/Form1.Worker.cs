@@ -3,14 +3,11 @@ using System.ComponentModel;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Reflection.Emit;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using System.Diagnostics;
 using System.Globalization;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace BCReport
 {

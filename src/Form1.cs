@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
-using System.IO.Compression;
 using System.IO;
 using System.IO.Ports;
 using System.Drawing;
