@@ -30,14 +30,14 @@ namespace BCReport
             string arg_datestring = string.Empty;
             string OptionsStr = string.Empty;
             string tmp = string.Empty;
-            int Temp = 0;
+            int comportIndex = 0;
             string comPortToTry = string.Empty;
             int comportListCount = 0;
             int discoverTryCounter = 0;
             int numberOfDiscoverTries = 3;
-            int k1 = 0, m = 0, n = 0;
-            int p = 0, q = 0;
-            int r = 0;
+            int progressPercent = 0, packetsToRequest = 0, portTryCounter = 0;
+            int voltageRecordCount = 0, totalPackets = 0;
+            int packetsReceived = 0;
             bool comPortAvailable = false;
             bool lorsaRelUnit = false;
 
@@ -56,7 +56,7 @@ namespace BCReport
                     Updatelabel1("Cancelled");
                     Updatebutton1DiscoverEnable();
                 }
-                UpdateDebugScreen(Temp + "," + stateMachine000 + "," + comPortToTry);
+                UpdateDebugScreen(comportIndex + "," + stateMachine000 + "," + comPortToTry);
 
                 switch (stateMachine000)
                 {
@@ -149,14 +149,15 @@ namespace BCReport
                         comPortToTry = string.Empty;
 
                         startDiscoverLIN2412U = false;
-                        Temp = 0;
+                        comportIndex = 0;
                         comportListCount = 0;
                         discoverTryCounter = 0;
                         UpdatelistBoxRecords("clearListBox");
                         stateMachine000 = 200;
-                        // Temp was just set to 0, so this computes 0, also when listBox1 has no items.
-                        k1 = 100 * Temp / Math.Max(1, listBox1.Items.Count);
-                        UpdateProgress1(k1);
+                        // comportIndex was just set to 0, so this computes 0, also when listBox1 has
+                        // no items.
+                        progressPercent = 100 * comportIndex / Math.Max(1, listBox1.Items.Count);
+                        UpdateProgress1(progressPercent);
                         UpdateProgressSearchForSerialPort();
                         break;
                     #endregion 100
@@ -184,10 +185,10 @@ namespace BCReport
                      * next case to begin iterating through the comport list.
                      */
                     case 209:
-                        // comportListCount counts down the ports left in this pass, and Temp
-                        // indexes the current entry. Both are reset for each pass.
+                        // comportListCount counts down the ports left in this pass, and
+                        // comportIndex indexes the current entry. Both are reset for each pass.
                         comportListCount = listBox1.Items.Count;
-                        Temp = 0;
+                        comportIndex = 0;
                         // With no ports listed the pass ends at once, and state 200 fails
                         // discovery after its tries.
                         stateMachine000 = comportListCount > 0 ? 216 : 200;
@@ -199,10 +200,10 @@ namespace BCReport
                      * command until sucessful or all COM ports are tried.
                      */
                     case 216:
-                        // Temp must stay below listBox1.Items.Count. State 231 advances Temp only
-                        // while ports remain, so this index stays in range as long as the list
+                        // comportIndex must stay below listBox1.Items.Count. State 231 advances
+                        // comportIndex only while ports remain, so this index stays in range as long as the list
                         // does not shrink during the pass.
-                        comPortToTry = listBox1.Items[Temp].ToString();
+                        comPortToTry = listBox1.Items[comportIndex].ToString();
 
                         // see if comPortAvailable is true or false.  It has to toggle
                         // between true and false or else do continue forever.
@@ -248,8 +249,8 @@ namespace BCReport
                         serialPort1.ReadTimeout = 1000;
                         serialPort1.Encoding = Encoding.ASCII;
 
-                        k1 = 100 * Temp / listBox1.Items.Count;
-                        UpdateProgress1(k1);
+                        progressPercent = 100 * comportIndex / listBox1.Items.Count;
+                        UpdateProgress1(progressPercent);
                         UpdateProgressSearchForSerialPort();
 
                         try
@@ -257,9 +258,9 @@ namespace BCReport
                             // InitSerialRx(true) is what opens the port. An exception here, such
                             // as the port being in use, moves straight on to the next port.
                             InitSerialRx(true);                             // init AllSerialRx() and FixedLengthRx()
-                            // n counts probes on this port. States 1000 and 1020 give up on the
-                            // port once n goes above 3.
-                            n = 0;
+                            // portTryCounter counts probes on this port. States 1000 and 1020 give
+                            // up on the port once portTryCounter goes above 3.
+                            portTryCounter = 0;
                             stateMachine000 = 1000;
                         }
                         catch (Exception)
@@ -291,7 +292,7 @@ namespace BCReport
                         }
                         else
                         {
-                            Temp++;
+                            comportIndex++;
                             stateMachine000 = 216;
                         }
                         break;
@@ -317,7 +318,7 @@ namespace BCReport
                         serialBellTrig = false;
                         try
                         {
-                            n++;                                                    // discovery counter
+                            portTryCounter++;                                           // discovery counter
                             // A bare carriage return wakes the unit and flushes any partial
                             // command it holds. Only a bell-terminated reply is needed to move on.
                             SerialTxPaced("\r");
@@ -336,13 +337,13 @@ namespace BCReport
                         if (serialBellTrig)
                         {
                             stateMachine000 = 1020;
-                            // Once the unit answers, n is reset so that state 1020 gets its own
-                            // budget of up to 4 identification attempts.
-                            n = 0;                                                  // re-use as a retry counter
+                            // Once the unit answers, portTryCounter is reset so that state 1020 gets
+                            // its own budget of up to 4 identification attempts.
+                            portTryCounter = 0;                                         // re-use as a retry counter
                         }
                         else
                         {
-                            if (n > 3)
+                            if (portTryCounter > 3)
                             {
                                 // go to check next COM port
                                 stateMachine000 = 231;
@@ -364,7 +365,7 @@ namespace BCReport
                         serialBellTrig = false;
                         try
                         {
-                            n++;                                                    // discovery counter
+                            portTryCounter++;                                           // discovery counter
                             SerialTxPaced("?dorvorix\r");
                         }
                         catch (Exception)
@@ -396,8 +397,8 @@ namespace BCReport
                             else
                             {
                                 // An unrecognized reply does not change the state, so state 1020
-                                // runs again until n goes above 3.
-                                if (n > 3)
+                                // runs again until portTryCounter goes above 3.
+                                if (portTryCounter > 3)
                                 {
                                     // go to check next COM port
                                     stateMachine000 = 231;
@@ -406,7 +407,7 @@ namespace BCReport
                         }
                         else
                         {
-                            if (n > 3)
+                            if (portTryCounter > 3)
                             {
                                 // The receiver is re-initialized before the port is abandoned, so
                                 // the next port does not inherit pending receive state from this
@@ -712,7 +713,7 @@ namespace BCReport
                         }
  
                         UpdateProgress1(100);
-                        UpdateDebugScreen(Temp + "," + stateMachine000 + "," + comPortToTry);
+                        UpdateDebugScreen(comportIndex + "," + stateMachine000 + "," + comPortToTry);
                         Thread.Sleep(10);
                         // connectedToUnit and a result of 1 are set only on this path. The
                         // busy-testing exits above skip them.
@@ -1217,7 +1218,7 @@ namespace BCReport
 
                             // The count must be a plain integer. A reply that does not parse
                             // fails the operation before any packets are requested.
-                            if (!Int32.TryParse(sgetNumberDataLogRecs, out p))      // p is the number of voltage records
+                            if (!Int32.TryParse(sgetNumberDataLogRecs, out voltageRecordCount))
                             {
                                 Updatelabel1("Data error 3190");
                                 startGetNumberDataLogRecsResult = -1;
@@ -1226,7 +1227,7 @@ namespace BCReport
                             }
                             // More than 360 voltage records are rejected before any packets are
                             // requested.
-                            if (p > 360)
+                            if (voltageRecordCount > 360)
                             {
                                 Updatelabel1("Too many records 3194");
                                 startGetNumberDataLogRecsResult = -1;
@@ -1234,19 +1235,19 @@ namespace BCReport
                                 break;
                             }
 
-                            sunit_voltDataRecCount = p.ToString();
+                            sunit_voltDataRecCount = voltageRecordCount.ToString();
 
                             // This is a ceiling division into 16-record packets. For example, 100
                             // records give 6 full packets plus 1 partial, for 7 requests. A count
                             // of 0 gives 0 requests and goes straight to writing the file.
-                            m = p / 16;                                              // 16 records at a time because I only have a 16 byte Rx buffer
-                            if (p % 16 != 0)
-                                m++;
+                            packetsToRequest = voltageRecordCount / 16;                 // 16 records at a time because I only have a 16 byte Rx buffer
+                            if (voltageRecordCount % 16 != 0)
+                                packetsToRequest++;
 
-                            // q keeps the total number of packets for the progress percentage,
-                            // while m counts down.
-                            q = m;                                                  // q is the total number of packets
-                            r = 0;                                                  // r is progress counter
+                            // totalPackets keeps the total number of packets for the progress
+                            // percentage, while packetsToRequest counts down.
+                            totalPackets = packetsToRequest;
+                            packetsReceived = 0;
                             strdataIndx1 = 0;                                       // this will keep track of how many strings in the array
                             stateMachine000 = 10100;
                         }
@@ -1267,19 +1268,19 @@ namespace BCReport
                          *
                          * This loop will break if there was a timeout or a collision.
                          */
-                        if (m == 0) // m is the number of packets still to be requested
+                        if (packetsToRequest == 0)
                         {
                             //this indicates that all the records have been requested
                             //go to the next state and update progress bar to 100%.
                             stateMachine000 = 10500;
                             UpdateProgress1(100);
-                            m = 0;
+                            packetsToRequest = 0;
                         }
                         else
                         {
                             // request a packet of 16 records
 
-                            m--;
+                            packetsToRequest--;
                             InitSerialRx(false);                                    // for collection of serial records
                             try
                             {
@@ -1310,13 +1311,13 @@ namespace BCReport
                         {
                             tmp = serialRxstring;                                    // because bell stops the port we need to take response now
                             misc.RemoveAll_CRLFBELL(ref tmp);                        //in order to avoid empty/null data strings
-                            // An empty packet still counts as a request used (m was already
-                            // decremented), but it is neither stored nor counted for progress.
+                            // An empty packet still counts as a request used (packetsToRequest was
+                            // already decremented), but it is neither stored nor counted for progress.
                             if (tmp.Length > 0)
                             {
-                                r++;
-                                k1 = 100 * r / q;
-                                UpdateProgress1(k1);
+                                packetsReceived++;
+                                progressPercent = 100 * packetsReceived / totalPackets;
+                                UpdateProgress1(progressPercent);
                                 // Packets beyond STRDATALIMIT are dropped without notice, so
                                 // strdataArray never overflows.
                                 if (strdataIndx1 < STRDATALIMIT)
@@ -1366,9 +1367,9 @@ namespace BCReport
                             sgiantDataRecord = sCDorvorixBC8000FileTypeB + "|" + sbatterySN + "\r\n\a" + sunit_data_record + "\r\n\a" + sunit_voltDataRecCount + "\r\n\a";
                         }
 
-                        // This uses p, the record count from the 'd' command, not the number of
-                        // packets actually stored.
-                        voltageRecordsRetrieved = Convert_strdataArrayTovoltageDataPoints_RAW(p);
+                        // This uses voltageRecordCount, the record count from the 'd' command, not
+                        // the number of packets actually stored.
+                        voltageRecordsRetrieved = Convert_strdataArrayTovoltageDataPoints_RAW(voltageRecordCount);
 
                         // The extended parameters come from the 'e' command. If that was not run,
                         // this writes the empty or previous value.
