@@ -9,15 +9,15 @@ namespace BCReport
 {
     public partial class Form1 : Form
     {
-        bool XXParseDataRecord(string xmodelNumber, string xs1, ref string xupdate, int xwho)
+        bool ParseDataRecord(string xmodelNumber, string xs1, ref string xupdate, int xwho)
         {
             string tstr1 = string.Empty;
             // Both CRC registers start at 0x00FF. Every field of the old-format header is then fed
             // in file order, so this seed and that order must match the tester's.
-            Int32 mycrcxmodem = 0x00FF;
-            Int32 crcL = 0x00FF;
+            Int32 crc16l = 0x00FF;
+            Int32 crc16h = 0x00FF;
             int tbyte;
-            int tmpSeconds = 0;
+            int calculatedCheckCode = 0;
             unit_flags = 0;
             unit_month = 0;
             unit_date = 0;
@@ -77,10 +77,10 @@ namespace BCReport
                         int tmpunit_testamps_100mA = 0;
                         int tmpunit_C1percent = 0;
                         int tmptenthsMins = 0;
-                        int tmpSecondsCCCC = 0;
+                        int tmpCalculatedCheckCode = 0;
                         double tmpunit_EPV = 0;
                         double tmppicADvoltsPerCount = 0;
-                        int tmp2SecondsCCCC = 0;
+                        int tmp2CalculatedCheckCode = 0;
 
                         // With noSeikoRTC set, the header is first processed once with the
                         // date-time string and once more on a copy. Both passes write only into
@@ -88,13 +88,13 @@ namespace BCReport
                         LegacyDataHeaderCalcCRCC(1, 0, ref xs1, ref tmpcheckcode, ref tmpflags,
                             ref tmpmonth, ref tmpdate, ref tmpyear, ref tmphour, ref tmpminute,
                             ref tmpunit_testvolt, ref tmpunit_testamps_100mA, ref tmpunit_C1percent,
-                            ref tmptenthsMins, ref tmpunit_EPV, ref tmppicADvoltsPerCount, ref tmpSecondsCCCC, sgetDateTime);
+                            ref tmptenthsMins, ref tmpunit_EPV, ref tmppicADvoltsPerCount, ref tmpCalculatedCheckCode, sgetDateTime);
 
                         string tmp1CalcCrc = xs1;
                         LegacyDataHeaderCalcCRCC(0, 0, ref tmp1CalcCrc, ref tmpcheckcode, ref tmpflags,
                             ref tmpmonth, ref tmpdate, ref tmpyear, ref tmphour, ref tmpminute,
                             ref tmpunit_testvolt, ref tmpunit_testamps_100mA, ref tmpunit_C1percent,
-                            ref tmptenthsMins, ref tmpunit_EPV, ref tmppicADvoltsPerCount, ref tmp2SecondsCCCC, string.Empty);
+                            ref tmptenthsMins, ref tmpunit_EPV, ref tmppicADvoltsPerCount, ref tmp2CalculatedCheckCode, string.Empty);
                     }
 
                     // This is the call that fills the unit_ header fields, the check code and
@@ -102,7 +102,7 @@ namespace BCReport
                     LegacyDataHeaderCalcCRCC(0, 0, ref xs1, ref unit_checkcode, ref unit_flags,
                         ref unit_month, ref unit_date, ref unit_year, ref unit_hour, ref unit_minute,
                         ref unit_testvolt, ref unit_testamps_100mA, ref unit_C1percent,
-                        ref unit_tenthsMins, ref unit_EPV, ref picADvoltsPerCount, ref tmpSeconds, string.Empty);
+                        ref unit_tenthsMins, ref unit_EPV, ref picADvoltsPerCount, ref calculatedCheckCode, string.Empty);
 
                     // The data log records one sample every 15 seconds, and the report timing
                     // above is based on this value.
@@ -155,33 +155,33 @@ namespace BCReport
                 GrowUnitSNto8chars(ref str_unit_SN);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 unit_flags = misc.AsciiHextoByte(tstr1, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_flags);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_flags);
                 misc.ExtractNextArg(ref xs1, ref str_unit_testmonth);
                 unit_month = misc.AsciiHextoByte(str_unit_testmonth, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_month);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_month);
                 misc.ExtractNextArg(ref xs1, ref str_sunit_testdate_us);
                 unit_date = misc.AsciiHextoByte(str_sunit_testdate_us, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_date);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_date);
                 misc.ExtractNextArg(ref xs1, ref str_unit_testyear);
                 unit_year = misc.AsciiHextoByte(str_unit_testyear, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_year);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_year);
                 misc.ExtractNextArg(ref xs1, ref str_unit_testhour);
                 unit_hour = misc.AsciiHextoByte(str_unit_testhour, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_hour);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_hour);
                 misc.ExtractNextArg(ref xs1, ref str_unit_testmin);
                 unit_minute = misc.AsciiHextoByte(str_unit_testmin, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_minute);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_minute);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 unit_testvolt = misc.AsciiHextoByte(tstr1, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, unit_testvolt);
+                crcc.crc16byte(ref crc16l, ref crc16h, unit_testvolt);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 int tHi = misc.AsciiHextoByte(tstr1, 0);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 int tLo = misc.AsciiHextoByte(tstr1, 0);
                 // Two-byte fields are fed to the CRC low byte first, even though the file lists
                 // the high byte first. Swapping these calls changes the checksum.
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, tLo);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, tHi);
+                crcc.crc16byte(ref crc16l, ref crc16h, tLo);
+                crcc.crc16byte(ref crc16l, ref crc16h, tHi);
                 // The value is rebuilt high byte first. For example, tHi 0x01 and tLo 0x2C give
                 // 300.
                 unit_testamps_100mA = (Int32)(((Int32)tHi << 8) | (Int32)tLo);
@@ -189,8 +189,8 @@ namespace BCReport
                 tHi = misc.AsciiHextoByte(tstr1, 0);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 tLo = misc.AsciiHextoByte(tstr1, 0);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, tLo);
-                crcc.crc16byte(ref mycrcxmodem, ref crcL, tHi);
+                crcc.crc16byte(ref crc16l, ref crc16h, tLo);
+                crcc.crc16byte(ref crc16l, ref crc16h, tHi);
                 unit_C1percent = ((Int32)tHi << 8) | (Int32)tLo;
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 tHi = misc.AsciiHextoByte(tstr1, 0);
@@ -201,9 +201,9 @@ namespace BCReport
                 unit_checkcode |= (Int32)tHi << 8;
                 unit_datalog_tick = 15;
                 // The old format carries a 16-bit check code: high byte first, then low byte. It
-                // is compared against the two CRC registers, with crcL as the high byte. A
+                // is compared against the two CRC registers, with crc16h as the high byte. A
                 // mismatch rejects the record before any date or report fields are built.
-                if (((Int32)crcL << 8 | mycrcxmodem) != unit_checkcode)
+                if (((Int32)crc16h << 8 | crc16l) != unit_checkcode)
                 {
                     return (false);
                 }
@@ -382,7 +382,7 @@ namespace BCReport
                 }
 
                 misc.ExtractNextArg(ref tstr3, ref sbatterySN, "|");
-                XXParseDataRecord(modelNumber, tstr3, ref tstr1, 2531);
+                ParseDataRecord(modelNumber, tstr3, ref tstr1, 2531);
 
                 misc.ExtractNextArg(ref tstr3, ref tstr2, "|");
                 misc.ExtractNextArg(ref tstr3, ref tstr2, "|");
@@ -397,7 +397,7 @@ namespace BCReport
                 misc.ExtractNextArg(ref tstr3, ref sbatterySN, "|");
 
                 misc.ExtractNextArg(ref tstr3, ref tstr2, "|");
-                XXParseDataRecord(modelNumber, tstr2, ref tstr1, 2545);
+                ParseDataRecord(modelNumber, tstr2, ref tstr1, 2545);
 
                 misc.ExtractNextArg(ref tstr3, ref tstr2, "|");
                 recordCount = System.Convert.ToInt32(tstr2);
@@ -750,7 +750,7 @@ namespace BCReport
                 }
 
                 misc.ExtractNextArg(ref tstr1, ref sbatterySN, "|");
-                XXParseDataRecord(modelNumber, tstr1, ref dLine1, 2895);
+                ParseDataRecord(modelNumber, tstr1, ref dLine1, 2895);
 
                 misc.ExtractNextArg(ref tstr1, ref dLine1, "|");
                 misc.ExtractNextArg(ref tstr1, ref dLine1, "|");
@@ -764,7 +764,7 @@ namespace BCReport
                 misc.ExtractNextArg(ref tstr1, ref sbatterySN, "|");
 
                 misc.ExtractNextArg(ref tstr1, ref dLine1, "|");
-                XXParseDataRecord(modelNumber, dLine1, ref dLine1, 2909);
+                ParseDataRecord(modelNumber, dLine1, ref dLine1, 2909);
 
                 misc.ExtractNextArg(ref tstr1, ref dLine1, "|");
                 ti = System.Convert.ToInt32(dLine1);

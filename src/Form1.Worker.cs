@@ -830,7 +830,7 @@ namespace BCReport
 
                         // A record that does not parse stops the operation with result -1, and no
                         // data file name is built.
-                        if (XXParseDataRecord(modelNumber, arg_twolines, ref tmp, 3648) == false)
+                        if (ParseDataRecord(modelNumber, arg_twolines, ref tmp, 3648) == false)
                         {
                             Updatelabel1("Data error 2736");
                             stateMachine000 = 90000;

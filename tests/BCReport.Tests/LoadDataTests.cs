@@ -121,7 +121,7 @@ namespace BCReport.Tests
         {
             using (var app = new App())
             {
-                Assert.True((bool)app.Call("XXParseDataRecord", "BC-8000", Header + mapAndPercent, "", 0));
+                Assert.True((bool)app.Call("ParseDataRecord", "BC-8000", Header + mapAndPercent, "", 0));
                 Assert.Equal(passValue, app.Get<int>("C1_percentPassValue"));
                 Assert.True(app.Get<bool>(flag));
             }

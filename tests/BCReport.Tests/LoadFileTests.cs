@@ -68,10 +68,10 @@ namespace BCReport.Tests
             const string record = "123456,00,12,13,25,10,00,0C,00,19,03,9B,01,90";
             using (var app = new App())
             {
-                Assert.True((bool)app.Call("XXParseDataRecord", "BC-6000", record, "", 0));
+                Assert.True((bool)app.Call("ParseDataRecord", "BC-6000", record, "", 0));
                 Assert.Equal("12/13/2025", app.Get<string>("sunit_testdate_dt"));
 
-                Assert.False((bool)app.Call("XXParseDataRecord", "BC-6000", record.Replace(",0C,", ",0D,"), "", 0));
+                Assert.False((bool)app.Call("ParseDataRecord", "BC-6000", record.Replace(",0C,", ",0D,"), "", 0));
             }
         }
     }
