@@ -184,26 +184,26 @@ namespace BCReport
                 crcc.crc16byte(ref crc16l, ref crc16h, tHi);
                 // The value is rebuilt high byte first. For example, tHi 0x01 and tLo 0x2C give
                 // 300.
-                unit_testamps_100mA = (Int32)(((Int32)tHi << 8) | (Int32)tLo);
+                unit_testamps_100mA = (tHi << 8) | tLo;
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 tHi = misc.AsciiHextoByte(tstr1, 0);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 tLo = misc.AsciiHextoByte(tstr1, 0);
                 crcc.crc16byte(ref crc16l, ref crc16h, tLo);
                 crcc.crc16byte(ref crc16l, ref crc16h, tHi);
-                unit_C1percent = ((Int32)tHi << 8) | (Int32)tLo;
+                unit_C1percent = (tHi << 8) | tLo;
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 tHi = misc.AsciiHextoByte(tstr1, 0);
                 misc.ExtractNextArg(ref xs1, ref tstr1);
                 // The check code's high byte was read on the previous field and is not part of the
                 // CRC input.
                 unit_checkcode = misc.AsciiHextoByte(tstr1, 0);
-                unit_checkcode |= (Int32)tHi << 8;
+                unit_checkcode |= tHi << 8;
                 unit_datalog_tick = 15;
                 // The old format carries a 16-bit check code: high byte first, then low byte. It
                 // is compared against the two CRC registers, with crc16h as the high byte. A
                 // mismatch rejects the record before any date or report fields are built.
-                if (((Int32)crc16h << 8 | crc16l) != unit_checkcode)
+                if ((crc16h << 8 | crc16l) != unit_checkcode)
                 {
                     return (false);
                 }
@@ -721,7 +721,7 @@ namespace BCReport
                 {
                     userEntereddatalog_dischrg_mode_hrs = true;
                 }
-                userEntered_datalog_dischrg_time = (double)((int)workingInt & 0x7fff);
+                userEntered_datalog_dischrg_time = workingInt & 0x7fff;
             }
 
             tstr1 = tdfData;
@@ -839,11 +839,11 @@ namespace BCReport
                         {
                             // The BC6000 measures in 0.05 V counts, so it divides by 20. The other
                             // models use 0.01 V counts.
-                            datalogTimer = (double)((double)voltageDataPoints_RAW[ti] / 20.0);
+                            datalogTimer = voltageDataPoints_RAW[ti] / 20.0;
                         }
                         else
                         {
-                            datalogTimer = (double)((double)voltageDataPoints_RAW[ti] / 100.0);
+                            datalogTimer = voltageDataPoints_RAW[ti] / 100.0;
                         }
                     }
                     else
@@ -896,7 +896,7 @@ namespace BCReport
                     }
                     tstr1 += "\"Data:\",,," + "\"" + workingString + "\"" + "," + dLine1 + "," + datalogTimer.ToString("0.00") + "\r\n";
                     accumMillisecs += unit_datalog_tick;
-                    if (accumMillisecs >= (double)(60.0))
+                    if (accumMillisecs >= 60.0)
                     {
                         accumMillisecs = 0;
                         accumSecs += 100;
@@ -922,7 +922,7 @@ namespace BCReport
                     {
                         // Discharge samples are always scaled at 0.01 V per count, with no model
                         // check.
-                        datalogTimer = (double)((double)voltageDataPoints_RAW[ti] / 100.0);
+                        datalogTimer = voltageDataPoints_RAW[ti] / 100.0;
                     }
                     else
                     {
@@ -933,11 +933,11 @@ namespace BCReport
                     tstr1 += "\"Data:\",,," + "\"" + workingString + "\"" + "," + datalogTimer.ToString("0.00") + "\r\n";
                     accumMillisecs += misc.UnitDataLogTickSecondsFromMultiplier(dataloggerMultiplier);
 
-                    if (accumMillisecs >= (double)(60.0))
+                    if (accumMillisecs >= 60.0)
                     {
                         // A tick can exceed 60 seconds, so whole minutes are carried in a loop.
                         // For example, 150 seconds becomes 2 minutes and 30 seconds.
-                        while (accumMillisecs >= (double)(60.0))
+                        while (accumMillisecs >= 60.0)
                         {
                             accumMillisecs -= 60;
                             accumSecs += 100;
@@ -945,9 +945,9 @@ namespace BCReport
                     }
 
                     // 6000 is 60 minutes at 100 per minute. Each whole hour carries into accumHrs.
-                    if (accumSecs >= (double)(6000.0))
+                    if (accumSecs >= 6000.0)
                     {
-                        while (accumSecs >= (double)(6000.0))
+                        while (accumSecs >= 6000.0)
                         {
                             accumSecs -= 6000;
                             accumHrs++;

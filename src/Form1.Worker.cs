@@ -1589,7 +1589,7 @@ namespace BCReport
                     case 12230:
                         WaitFor_serialLengthNotChangingTrig(100, true);
 
-                        UpdatelistBox2("Rx Length" + Convert.ToInt32(serialRxstring.Length));
+                        UpdatelistBox2("Rx Length" + serialRxstring.Length);
 
                         ddr_raw_data = serialRxstring;
                         serialRxstring = string.Empty;

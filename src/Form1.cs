@@ -664,7 +664,7 @@ namespace BCReport
             // unitH now holds the 16-bit EPV count. For example, 512 counts at 0.02 V per count
             // give 10.24 V.
             unitH = ((unitH << 8) | unitL);
-            xunit_EPV = ((double)unitH) * xpicADvoltsPerCount;
+            xunit_EPV = unitH * xpicADvoltsPerCount;
 
             // Same byte layout as the stored check code, which is read as high << 8 | low.
             xcalculatedCheckCode = (crc16h << 8) | crc16l;
@@ -696,13 +696,10 @@ namespace BCReport
             {
                 // write new CRC to output string
                 //
-                byte b1 = (byte)crc16l;
-                byte b2 = (byte)crc16h;
-
-                // Convert.ToString(byte, 16) gives lowercase with no leading zero, so 0x0A comes
+                // Convert.ToString(int, 16) gives lowercase with no leading zero, so 0x0A comes
                 // out as "a" and is padded to "0A" to keep the two-character field width.
-                string result1 = Convert.ToString(b1, 16);
-                string result2 = Convert.ToString(b2, 16);
+                string result1 = Convert.ToString(crc16l, 16);
+                string result2 = Convert.ToString(crc16h, 16);
 
                 result1 = result1.ToUpper().PadLeft(2, '0');
                 result2 = result2.ToUpper().PadLeft(2, '0');
