@@ -545,8 +545,6 @@ namespace BCReport
             int dataIndex;
             int workingInt;
 
-            string update_pg3 = String.Empty;
-
             double datalogTimer;
             double accumMillisecs;
             double accumSecs;
@@ -771,8 +769,7 @@ namespace BCReport
             }
             else
             {
-                update_pg3 = "The file is not compatible.";
-                MessageBox.Show(update_pg3);
+                MessageBox.Show("The file is not compatible.");
                 return;
             }
 
@@ -810,8 +807,7 @@ namespace BCReport
             tstr1 += "\"Battery SN\",\"" + sbatterySN + "\"\r\n";
             tstr1 += "\"Test Voltage:\"," + unit_testvolt.ToString() + "\r\n";
 
-            string workingString = string.Empty;
-            workingString = Convert_unit_testamps_100mA_toString();
+            string workingString = Convert_unit_testamps_100mA_toString();
             tstr1 += "\"Test Amps:\"," + workingString + "\r\n";
             tstr1 += "\"EPV:\"," + unit_EPV.ToString(" 0.00") + "\r\n";
             tstr1 += "\"Number Data Points Recorded:\"," + voltageRecordsRetrieved.ToString() + "\r\n";

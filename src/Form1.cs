@@ -412,7 +412,6 @@ namespace BCReport
             if (noSeikoRTC)
             {
                 ddr_start_time = ddr_end_time = string.Empty;
-                DateTime temp = System.DateTime.Now;
                 string dt1 = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
 
                 ddrcsvFileName = _8000_DDRdataFileFolder + "\\" + dt1 + ".csv";
@@ -505,7 +504,7 @@ namespace BCReport
             // high and low bytes are at +0 and +3, flags at +6, month +9, date +12, year +15, hour
             // +18, minute +21 and test volts +24. Four 16-bit values follow, high byte first, from
             // +27 to +48. xs1 must therefore hold at least xstartCharOffset + 50 characters.
-            int jj = xstartCharOffset;
+            int charIndex = xstartCharOffset;
 
             string recval = string.Empty;
             int unitH;
@@ -520,7 +519,7 @@ namespace BCReport
             crc16l = 0xff;
             crc16h = 0xff;
 
-            jj = xstartCharOffset;
+            charIndex = xstartCharOffset;
             if (1 == xmode) // local-date2rawdata
             {
                 // Mode 1 copies two-character pairs of xsgetDateTime verbatim into the date-time
@@ -541,9 +540,9 @@ namespace BCReport
                 recval = xsgetDateTime.Substring(8, 2);
                 xs1 = xs1.Remove(xstartCharOffset + 21, 2).Insert(xstartCharOffset + 21, recval);
 
-                // Puts jj at +3, so the first += 3 lands on flags at +6 and skips the check code
-                // that mode 1 recomputes.
-                jj = 8 - 5 + xstartCharOffset;
+                // Puts charIndex at +3, so the first += 3 lands on flags at +6 and skips the check
+                // code that mode 1 recomputes.
+                charIndex = xstartCharOffset + 3;
             }
 
             if (0 == xmode)
@@ -553,25 +552,25 @@ namespace BCReport
             // the value passed in.
             if (1 != xmode)
             {
-                recval = xs1.Substring(jj, 2);
+                recval = xs1.Substring(charIndex, 2);
                 unitH = misc.AsciiHextoByte(recval, 0);
 
-                jj += 3;
-                recval = xs1.Substring(jj, 2);
+                charIndex += 3;
+                recval = xs1.Substring(charIndex, 2);
                 xunit_checkcode = misc.AsciiHextoByte(recval, 0);
                 xunit_checkcode |= (unitH << 8);
             }
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             xunit_flags = misc.AsciiHextoByte(recval, 0);
             // The CRC is fed in header order, with each 16-bit value low byte first. Any change to
             // this order changes the check code.
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_flags);
 
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             if (0 == xmode)
             {
                 str_unit_testmonth = recval;
@@ -579,8 +578,8 @@ namespace BCReport
             xunit_month = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_month);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             if (0 == xmode)
             {
                 str_sunit_testdate_us = recval;
@@ -588,8 +587,8 @@ namespace BCReport
             xunit_date = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_date);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             if (0 == xmode)
             {
                 str_unit_testyear = recval;
@@ -597,8 +596,8 @@ namespace BCReport
             xunit_year = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_year);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             if (0 == xmode)
             {
                 str_unit_testhour = recval;
@@ -606,8 +605,8 @@ namespace BCReport
             xunit_hour = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_hour);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             if (0 == xmode)
             {
                 str_unit_testmin = recval;
@@ -616,48 +615,48 @@ namespace BCReport
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_minute);
 
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             xunit_testvolt = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, xunit_testvolt);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitH = misc.AsciiHextoByte(recval, 0);
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitL = misc.AsciiHextoByte(recval, 0);
             // Stored high byte first but fed to the CRC low byte first.
             crcc.crc16byte(ref crc16l, ref crc16h, unitL);
             crcc.crc16byte(ref crc16l, ref crc16h, unitH);
             xunit_testamps_100mA = ((unitH << 8) | unitL);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitH = misc.AsciiHextoByte(recval, 0);
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitL = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, unitL);
             crcc.crc16byte(ref crc16l, ref crc16h, unitH);
             xunit_C1percent = ((unitH << 8) | unitL);
 
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitH = misc.AsciiHextoByte(recval, 0);
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitL = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, unitL);
             crcc.crc16byte(ref crc16l, ref crc16h, unitH);
             xunit_tenthsMins = ((unitH << 8) | unitL);
 
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitH = misc.AsciiHextoByte(recval, 0);
-            jj += 3;
-            recval = xs1.Substring(jj, 2);
+            charIndex += 3;
+            recval = xs1.Substring(charIndex, 2);
             unitL = misc.AsciiHextoByte(recval, 0);
             crcc.crc16byte(ref crc16l, ref crc16h, unitL);
             crcc.crc16byte(ref crc16l, ref crc16h, unitH);
