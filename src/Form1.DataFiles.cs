@@ -492,7 +492,7 @@ namespace BCReport
                     case 2: dString = "DDR1 END"; break;
                     case 3: dString = "DDR2"; break;
                     case 4: dString = "DONE"; break;
-                    case 0x000f: dString = "TIME LIMIT EXCEEDED"; break;
+                    case DDRREC_FLAGS_TIMELIMITEXCEEDED: dString = "TIME LIMIT EXCEEDED"; break;
                     default: dString = "UNDEFINED"; break;
                 }
 

@@ -1563,9 +1563,9 @@ namespace BCReport
 
                         ddrDataTotalEEPROMbytes = ddrLogRecIndex * ddrRecSize;  //ddrLogRecIndex - index of next record written (client side)
                                                                                 //check max size
-                        if (ddrDataTotalEEPROMbytes > 1690 * ddrRecSize)
+                        if (ddrDataTotalEEPROMbytes > DDR_MAX_RECORDS_SAFETY * ddrRecSize)
                         {
-                            ddrDataTotalEEPROMbytes = 1690 * ddrRecSize;
+                            ddrDataTotalEEPROMbytes = DDR_MAX_RECORDS_SAFETY * ddrRecSize;
                         }
                         //Minimum size becomes one packet because we can't check for busy reading (where DDR stops growing)
                         ddrDataTotalEEPROMbytes = ((ddrDataTotalEEPROMbytes / 256) + 1) * 256;
