@@ -346,10 +346,10 @@ namespace BCReport
             // writes the CSV. The code below then reparses the same file for the loaded data.
             LoadAndParse_tdfFile_CreateCSVfile(xfilename, 2939);
 
-            System.IO.StreamReader strv1 = new System.IO.StreamReader(xfilename);
-            tstr3 = strv1.ReadToEnd();
-            strv1.Close();
-            strv1.Dispose();
+            System.IO.StreamReader reader = new System.IO.StreamReader(xfilename);
+            tstr3 = reader.ReadToEnd();
+            reader.Close();
+            reader.Dispose();
 
             tstr1 = tstr3;
             misc.ExtractNextArg(ref tstr1, ref tstr2);
@@ -546,12 +546,12 @@ namespace BCReport
             int workingInt;
 
             double datalogTimer;
-            double accumMillisecs;
-            double accumSecs;
+            double accumSeconds;
+            double accumMinutesX100;
             double accumHrs;
 
-            System.IO.StreamReader strv1 = new System.IO.StreamReader(xfilename);
-            tdfData = fileContents = strv1.ReadToEnd();
+            System.IO.StreamReader reader = new System.IO.StreamReader(xfilename);
+            tdfData = fileContents = reader.ReadToEnd();
 
             // Battery model and test person are appended after the tag
             if (MyStringExtensionsToTry.Contains(fileContents, tag_20200405))
@@ -604,8 +604,8 @@ namespace BCReport
             }
             gDebugStr1 = tagArgs;
             tstr1 = tdfData;
-            strv1.Close();
-            strv1.Dispose();
+            reader.Close();
+            reader.Dispose();
 
             // We calculate starting after the first argument
             calcCRC1 = tstr1;
@@ -816,16 +816,16 @@ namespace BCReport
             // of samples was actually logged. Rows past the logged data print 0.00.
             if (operatorMode != OPERMODE_DISCHARGE)
             {
-                accumMillisecs = 0;
-                accumSecs = 0;
+                accumSeconds = 0;
+                accumMinutesX100 = 0;
 
                 // Max interval
                 for (ti = 0; ti < 360; ti++)
                 {
-                    // accumSecs grows by 100 per minute, and accumMillisecs holds the seconds.
+                    // accumMinutesX100 grows by 100 per minute, and accumSeconds holds the seconds.
                     // Dividing by 100 gives minutes.seconds. For example, after five 15-second
                     // rows, (100 + 15) / 100 = 1.15, which prints as "01:15".
-                    datalogTimer = (accumSecs + accumMillisecs) / 100;
+                    datalogTimer = (accumMinutesX100 + accumSeconds) / 100;
                     workingString = datalogTimer.ToString("00.00");
                     workingString = workingString.Replace(".", ":");
 
@@ -891,11 +891,11 @@ namespace BCReport
                         dLine1 = "\"150%\"";
                     }
                     tstr1 += "\"Data:\",,," + "\"" + workingString + "\"" + "," + dLine1 + "," + datalogTimer.ToString("0.00") + "\r\n";
-                    accumMillisecs += unit_datalog_tick;
-                    if (accumMillisecs >= 60.0)
+                    accumSeconds += unit_datalog_tick;
+                    if (accumSeconds >= 60.0)
                     {
-                        accumMillisecs = 0;
-                        accumSecs += 100;
+                        accumSeconds = 0;
+                        accumMinutesX100 += 100;
                     }
                 }
             }
@@ -903,13 +903,13 @@ namespace BCReport
             {
                 // Discharge mode adds hours to the time column. Each row advances by the tick
                 // derived from dataloggerMultiplier.
-                accumMillisecs = 0;
-                accumSecs = 0;
+                accumSeconds = 0;
+                accumMinutesX100 = 0;
                 accumHrs = 0;
 
                 for (ti = 0; ti < 360; ti++)
                 {
-                    datalogTimer = (accumSecs + accumMillisecs) / 100;
+                    datalogTimer = (accumMinutesX100 + accumSeconds) / 100;
                     workingString = datalogTimer.ToString("00.00");
                     workingString = workingString.Replace(".", ":");
                     workingString = accumHrs.ToString("0") + ":" + workingString;
@@ -927,25 +927,25 @@ namespace BCReport
 
                     dLine1 = "";
                     tstr1 += "\"Data:\",,," + "\"" + workingString + "\"" + "," + datalogTimer.ToString("0.00") + "\r\n";
-                    accumMillisecs += misc.UnitDataLogTickSecondsFromMultiplier(dataloggerMultiplier);
+                    accumSeconds += misc.UnitDataLogTickSecondsFromMultiplier(dataloggerMultiplier);
 
-                    if (accumMillisecs >= 60.0)
+                    if (accumSeconds >= 60.0)
                     {
                         // A tick can exceed 60 seconds, so whole minutes are carried in a loop.
                         // For example, 150 seconds becomes 2 minutes and 30 seconds.
-                        while (accumMillisecs >= 60.0)
+                        while (accumSeconds >= 60.0)
                         {
-                            accumMillisecs -= 60;
-                            accumSecs += 100;
+                            accumSeconds -= 60;
+                            accumMinutesX100 += 100;
                         }
                     }
 
                     // 6000 is 60 minutes at 100 per minute. Each whole hour carries into accumHrs.
-                    if (accumSecs >= 6000.0)
+                    if (accumMinutesX100 >= 6000.0)
                     {
-                        while (accumSecs >= 6000.0)
+                        while (accumMinutesX100 >= 6000.0)
                         {
-                            accumSecs -= 6000;
+                            accumMinutesX100 -= 6000;
                             accumHrs++;
                         }
                     }
@@ -958,11 +958,11 @@ namespace BCReport
                 // when the From Analyzer option is selected.
                 string csvFileName = xfilename.Replace(".tdf", ".csv");
 
-                System.IO.StreamWriter newfile3 =
+                System.IO.StreamWriter csvFile =
                     new System.IO.StreamWriter(csvFileName);
-                newfile3.Write(tstr1);
-                newfile3.Close();
-                newfile3.Dispose();
+                csvFile.Write(tstr1);
+                csvFile.Close();
+                csvFile.Dispose();
             }
         }
 
