@@ -247,14 +247,14 @@ namespace BCReport
             int recordSum;
             int lo;
             int hi;
-            bool tileFound = false;
+            bool doneRecordFound = false;
             bool emptyRecordFound = false;
             bool erasedRecordFound = false;
             int result;
 
             string dds_tempTime1;
-            string debug1;
-            string debug2;
+            string dateString;
+            string timeString;
 
             // Checked before any cleanup or canned-data swap, so a canned report below is only
             // reached when a count of at least 1 is already set.
@@ -287,13 +287,13 @@ namespace BCReport
             indxMax = ddr_raw_data.Length;
             while (indx < indxMax)
             {
-                tempValueInCounts = misc.AscHexToByte(ddr_raw_data, indx);
+                tempValueInCounts = misc.AsciiHextoByte(ddr_raw_data, indx);
                 indx += 2;
 
                 recordSum = tempValueInCounts;
                 for (int k = 1; k < 8; k++)
                 {
-                    recordSum += misc.AscHexToByte(ddr_raw_data, indx);
+                    recordSum += misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
                 }
 
@@ -335,7 +335,7 @@ namespace BCReport
             // counter.
             while (indx < indxMax)
             {
-                tempValueInCounts = misc.AscHexToByte(ddr_raw_data, indx);
+                tempValueInCounts = misc.AsciiHextoByte(ddr_raw_data, indx);
                 indx += 2;
 
                 // find log-record
@@ -345,34 +345,34 @@ namespace BCReport
                     zeroByteCtr = 0;
                     // Layout after A5 is flag, time lo/hi, volts lo/hi, amps lo/hi: 8 bytes in
                     // all, the same 16-character step as the first pass.
-                    ddrFlagByte[recIndex] = misc.AscHexToByte(ddr_raw_data, indx);
+                    ddrFlagByte[recIndex] = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
 
                     // the record flagged 0x04 is the last one to read
                     if (ddrFlagByte[recIndex] == 0x04)
-                        tileFound = true;
+                        doneRecordFound = true;
 
                     // 2-byte timestamp in sec, low byte first
-                    lo = misc.AscHexToByte(ddr_raw_data, indx);
+                    lo = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
-                    hi = misc.AscHexToByte(ddr_raw_data, indx);
+                    hi = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
                     // << binds tighter than |, so this is lo + 256 × hi. Bytes 2C 01 give 0x012C =
                     // 300 s.
                     ddrTimeStamp[recIndex] = lo | hi << 8;
 
                     // voltage in units of 10 mV
-                    lo = misc.AscHexToByte(ddr_raw_data, indx);
+                    lo = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
-                    hi = misc.AscHexToByte(ddr_raw_data, indx);
+                    hi = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
                     // Bytes 34 12 give 0x1234 = 4660 counts, which is 46.60 V.
                     ddrVolts[recIndex] = (lo | hi << 8) * 0.01;
 
                     // as above for test current
-                    lo = misc.AscHexToByte(ddr_raw_data, indx);
+                    lo = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
-                    hi = misc.AscHexToByte(ddr_raw_data, indx);
+                    hi = misc.AsciiHextoByte(ddr_raw_data, indx);
                     indx += 2;
                     // Same 0.01 scale, so 250 counts read as 2.50 A.
                     ddrAmps[recIndex] = (lo | hi << 8) * 0.01;
@@ -386,7 +386,7 @@ namespace BCReport
                     if (recIndex >= DDR_MAX_RECORDS_SAFETY)
                         break;
 
-                    if (tileFound)
+                    if (doneRecordFound)
                     {
                         listBox2.Items.Add("xindx1 " + indx.ToString());
                         break;
@@ -428,34 +428,34 @@ namespace BCReport
                 dds_tempTime1 // get full date-DATE-time in string
                    = ddr_raw_time.Substring(0, 14);
 
-                debug1 = string.Empty;
-                debug2 = string.Empty;
+                dateString = string.Empty;
+                timeString = string.Empty;
 
-                misc.Convert_BCD_YYMMDDWWHHMMSS_to_date_time_strings(dds_tempTime1, ref debug1, ref debug2, true);
+                misc.Convert_BCD_YYMMDDWWHHMMSS_to_date_time_strings(dds_tempTime1, ref dateString, ref timeString, true);
 
-                ddr_start_time = debug1 + " " + debug2;
+                ddr_start_time = dateString + " " + timeString;
 
                 dds_tempTime1 // get 2nd full date-DATE-time in string
                     = ddr_raw_time.Substring(16, 14);
 
-                debug1 = string.Empty;
-                debug2 = string.Empty;
+                dateString = string.Empty;
+                timeString = string.Empty;
 
-                misc.Convert_BCD_YYMMDDWWHHMMSS_to_date_time_strings(dds_tempTime1, ref debug1, ref debug2, true);
+                misc.Convert_BCD_YYMMDDWWHHMMSS_to_date_time_strings(dds_tempTime1, ref dateString, ref timeString, true);
 
-                ddr_end_time = debug1 + " " + debug2;
+                ddr_end_time = dateString + " " + timeString;
 
                 // The name is built as YYMMDDWWHHMMSS, then WW is dropped at offset 6 to give
                 // YYMMDDHHMMSS, the century is prepended to give CCYYMMDDHHMMSS, and the
                 // underscore goes after the day to give CCYYMMDD_HHMMSS.csv. The century must
                 // print as two digits, or the underscore lands inside the date.
-                int gc = misc.GetSystemCenturyString();
+                int century = misc.GetSystemCentury();
 
                 // create csv name based on DDR_raw_time (ie DDR start time)
                 ddrcsvFileName = ddr_raw_time.Substring(0, 14);
 
                 // insert the century digits and rm the two weekday digits
-                ddrcsvFileName = gc.ToString() + ddrcsvFileName.Remove(6, 2);
+                ddrcsvFileName = century.ToString() + ddrcsvFileName.Remove(6, 2);
 
                 // insert the '_' underscore and add .csv suffix
                 ddrcsvFileName = ddrcsvFileName.Insert(8, "_") + ".csv";

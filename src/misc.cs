@@ -71,16 +71,11 @@ namespace BCReport
             return Convert.ToInt32(xs1.Substring(xindex, 2), 16);
         }
 
-        public static int AscHexToByte(string xs1, int xindex)
-        {
-            return AsciiHextoByte(xs1, xindex);
-        }
-
         // xs1 is YYMMDDWWHHMMSS. The date is "20YY-MM-DD" with dashoption, else "MM/DD/20YY";
         // the time is "HH:MM:SS".
         public static void Convert_BCD_YYMMDDWWHHMMSS_to_date_time_strings(string xs1, ref string xdate, ref string xtime, bool dashoption)
         {
-            string century = GetSystemCenturyString().ToString();
+            string century = GetSystemCentury().ToString();
             string yy = xs1.Substring(0, 2);
             string mm = xs1.Substring(2, 2);
             string dd = xs1.Substring(4, 2);
@@ -102,7 +97,7 @@ namespace BCReport
             xs1 = xs1.Substring(4, 2) + xs1.Substring(0, 4) + xs1.Substring(12, 2) + xs1.Substring(6, 6);
         }
 
-        public static int GetSystemCenturyString()
+        public static int GetSystemCentury()
         {
             return DateTime.Now.Year / 100;
         }
