@@ -340,7 +340,7 @@ namespace BCReport
             string tstr3 = String.Empty;
             int dataIndex;
             int recordCount;
-            string tstrXrecType = string.Empty;
+            string tdfFileType = string.Empty;
 
             // This pass runs first. It checks the checksum, sets the operating-mode globals and
             // writes the CSV. The code below then reparses the same file for the loaded data.
@@ -362,21 +362,21 @@ namespace BCReport
             tstr3 = tstr3.Replace("\u0007", "|");
 
             misc.ExtractNextArg(ref tstr3, ref tstr2);
-            misc.ExtractNextArg(ref tstr3, ref tstrXrecType, "|");
+            misc.ExtractNextArg(ref tstr3, ref tdfFileType, "|");
 
-            if (tstrXrecType == sCyviLiaBC6000FileTypeB
-                || tstrXrecType == sCyviLiaBC7000FileTypeB
-                || tstrXrecType == sCyviLiaBC8000FileTypeB)
+            if (tdfFileType == sCyviLiaBC6000FileTypeB
+                || tdfFileType == sCyviLiaBC7000FileTypeB
+                || tdfFileType == sCyviLiaBC8000FileTypeB)
             {
-                if (tstrXrecType == sCyviLiaBC6000FileTypeB)
+                if (tdfFileType == sCyviLiaBC6000FileTypeB)
                 {
                     modelNumber = sCyviLiaBC6000ModelName;
                 }
-                if (tstrXrecType == sCyviLiaBC7000FileTypeB)
+                if (tdfFileType == sCyviLiaBC7000FileTypeB)
                 {
                     modelNumber = sCyviLiaBC7000ModelName;
                 }
-                if (tstrXrecType == sCyviLiaBC8000FileTypeB)
+                if (tdfFileType == sCyviLiaBC8000FileTypeB)
                 {
                     modelNumber = sCyviLiaBC8000ModelName;
                 }
@@ -391,7 +391,7 @@ namespace BCReport
                 // The third "|" field after the header record is the number of voltage samples.
                 recordCount = System.Convert.ToInt32(tstr2);
             }
-            else if (tstrXrecType == sCyviLiaBC6000FileTypeA)
+            else if (tdfFileType == sCyviLiaBC6000FileTypeA)
             {
                 modelNumber = sCyviLiaBC6000ModelName;
                 misc.ExtractNextArg(ref tstr3, ref sbatterySN, "|");
@@ -447,17 +447,17 @@ namespace BCReport
             string dataStr1 = string.Empty;
             string workStr1 = string.Empty;
             UInt32 dindex1;
-            string dString = string.Empty;
-            string d1String = string.Empty;
-            string d2String = string.Empty;
-            string dString3 = string.Empty;
+            string phaseString = string.Empty;
+            string timeString = string.Empty;
+            string voltsString = string.Empty;
+            string ampsString = string.Empty;
 
             dataStr1 += "Deep Discharge Recovery\r\n";
 
             dindex1 = 0;
 
-            bool goodToGo1 = false;
-            int cnt1 = 0;
+            bool currentStarted = false;
+            int minutesCount = 0;
 
             // Minutes are counted from the first record with current above 0.0001 A to the end of
             // the log. Records before current starts are not counted.
@@ -465,18 +465,18 @@ namespace BCReport
             {
                 if (ddrAmps[dindex1] > 0.0001)
                 {
-                    goodToGo1 = true;
+                    currentStarted = true;
                 }
 
-                if (goodToGo1)
+                if (currentStarted)
                 {
-                    cnt1++;
+                    minutesCount++;
                 }
             }
 
-            if (cnt1 > 0)
+            if (minutesCount > 0)
             {
-                dataStr1 = dataStr1 + "MINUTES " + cnt1.ToString() + "\r\n";
+                dataStr1 = dataStr1 + "MINUTES " + minutesCount.ToString() + "\r\n";
             }
             dataStr1 += "\r\n";
 
@@ -487,13 +487,13 @@ namespace BCReport
                 // other bits set in the flag byte do not change it.
                 switch (ddrFlagByte[dindex1] & DDRREC_FLAGS_TIMELIMITEXCEEDED)
                 {
-                    case 0: dString = "START"; break;
-                    case 1: dString = "DDR1"; break;
-                    case 2: dString = "DDR1 END"; break;
-                    case 3: dString = "DDR2"; break;
-                    case 4: dString = "DONE"; break;
-                    case DDRREC_FLAGS_TIMELIMITEXCEEDED: dString = "TIME LIMIT EXCEEDED"; break;
-                    default: dString = "UNDEFINED"; break;
+                    case 0: phaseString = "START"; break;
+                    case 1: phaseString = "DDR1"; break;
+                    case 2: phaseString = "DDR1 END"; break;
+                    case 3: phaseString = "DDR2"; break;
+                    case 4: phaseString = "DONE"; break;
+                    case DDRREC_FLAGS_TIMELIMITEXCEEDED: phaseString = "TIME LIMIT EXCEEDED"; break;
+                    default: phaseString = "UNDEFINED"; break;
                 }
 
                 // A record whose flags, timestamp, volts and amps are all zero marks the end of
@@ -504,11 +504,11 @@ namespace BCReport
                     break;
                 }
                 // Timestamps are stored in tenths, so 125 prints as 12.
-                d1String = string.Format("{0:0}", ddrTimeStamp[dindex1] / 10);
-                d2String = string.Format("{0:0.00}", ddrVolts[dindex1]);
-                dString3 = string.Format("{0:0.00}", ddrAmps[dindex1]);
+                timeString = string.Format("{0:0}", ddrTimeStamp[dindex1] / 10);
+                voltsString = string.Format("{0:0.00}", ddrVolts[dindex1]);
+                ampsString = string.Format("{0:0.00}", ddrAmps[dindex1]);
 
-                workStr1 = d1String + "," + dString + "," + d2String + "," + dString3 + "\r\n";
+                workStr1 = timeString + "," + phaseString + "," + voltsString + "," + ampsString + "\r\n";
                 dataStr1 += workStr1;
             }
 
@@ -539,7 +539,7 @@ namespace BCReport
             string tagArgs = string.Empty;
             int tagPosition = 0;
 
-            string tstrXrecType = string.Empty;
+            string tdfFileType = string.Empty;
 
             int ti;
             int dataIndex;
@@ -728,21 +728,21 @@ namespace BCReport
             tstr1 = tstr1.Replace("\u0007", "|");
 
             misc.ExtractNextArg(ref tstr1, ref dLine1);
-            misc.ExtractNextArg(ref tstr1, ref tstrXrecType, "|");
+            misc.ExtractNextArg(ref tstr1, ref tdfFileType, "|");
 
-            if (tstrXrecType == sCyviLiaBC6000FileTypeB
-                || tstrXrecType == sCyviLiaBC7000FileTypeB
-                || tstrXrecType == sCyviLiaBC8000FileTypeB)
+            if (tdfFileType == sCyviLiaBC6000FileTypeB
+                || tdfFileType == sCyviLiaBC7000FileTypeB
+                || tdfFileType == sCyviLiaBC8000FileTypeB)
             {
-                if (tstrXrecType == sCyviLiaBC6000FileTypeB)
+                if (tdfFileType == sCyviLiaBC6000FileTypeB)
                 {
                     modelNumber = sCyviLiaBC6000ModelName;
                 }
-                if (tstrXrecType == sCyviLiaBC7000FileTypeB)
+                if (tdfFileType == sCyviLiaBC7000FileTypeB)
                 {
                     modelNumber = sCyviLiaBC7000ModelName;
                 }
-                if (tstrXrecType == sCyviLiaBC8000FileTypeB)
+                if (tdfFileType == sCyviLiaBC8000FileTypeB)
                 {
                     modelNumber = sCyviLiaBC8000ModelName;
                 }
@@ -756,7 +756,7 @@ namespace BCReport
 
                 ti = System.Convert.ToInt32(dLine1);
             }
-            else if (tstrXrecType == sCyviLiaBC6000FileTypeA)
+            else if (tdfFileType == sCyviLiaBC6000FileTypeA)
             {
                 modelNumber = sCyviLiaBC6000ModelName;
                 misc.ExtractNextArg(ref tstr1, ref sbatterySN, "|");
