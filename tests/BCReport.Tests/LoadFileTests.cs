@@ -8,7 +8,7 @@ namespace BCReport.Tests
 {
     public class LoadFileTests
     {
-        // A copy of a .tdf that the download job wrote once against the BC-8000 stand-in
+        // A copy of a .tdf that Load Data wrote once against the BC-8000 stand-in
         static string CopyOfTestFile(Func<string, string> change)
         {
             string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "00123456_20261213_1026.tdf"));
