@@ -824,8 +824,8 @@ namespace BCReport
                         double tmpx13 = 0, tmpx14 = 0;
                         // The mode-0 call works on a copy, so its changes to the string do not
                         // reach sunit_data_record.
-                        string globalCRCparams = arg_twolines;
-                        LegacyDataHeaderCalcCRCC(0, 10, ref globalCRCparams, ref tmpx1, ref tmpx2, ref tmpx3, ref tmpx4, ref tmpx5, ref tmpx6, ref tmpx7, ref tmpx8, ref tmpx9, ref tmpx10, ref tmpx11, ref tmpx13, ref tmpx14, ref tmpx12, "");
+                        string recordCopy = arg_twolines;
+                        LegacyDataHeaderCalcCRCC(0, 10, ref recordCopy, ref tmpx1, ref tmpx2, ref tmpx3, ref tmpx4, ref tmpx5, ref tmpx6, ref tmpx7, ref tmpx8, ref tmpx9, ref tmpx10, ref tmpx11, ref tmpx13, ref tmpx14, ref tmpx12, "");
                         sunit_data_record = arg_twolines;
 
                         // A record that does not parse stops the operation with result -1, and no
