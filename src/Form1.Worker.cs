@@ -201,8 +201,8 @@ namespace BCReport
                      */
                     case 216:
                         // comportIndex must stay below listBox1.Items.Count. State 231 advances
-                        // comportIndex only while ports remain, so this index stays in range as long as the list
-                        // does not shrink during the pass.
+                        // comportIndex only while ports remain, so this index stays in range as long
+                        // as the list does not shrink during the pass.
                         comPortToTry = listBox1.Items[comportIndex].ToString();
 
                         // see if comPortAvailable is true or false.  It has to toggle
